@@ -69,7 +69,7 @@ namespace Evlatia.DataLibrary
                 {
                     // The first stamped voucher that came from the sale becomes the parent. Its
                     // address, tax entity, series and folio are copied into the payment voucher.
-                    if (craComprobante.Status == StatusComprobante.Timbrado && craComprobante.Origen == OrigenComprobante.Venta)
+                    if (craComprobante.Status == StatusComprobante.Emitido && craComprobante.Origen == OrigenComprobante.Venta)
                     {
                         craWithPadre = craComprobante;
                         idCraPago = craComprobante.Id;
@@ -383,7 +383,7 @@ namespace Evlatia.DataLibrary
                 {
                     // Unlike the single-payment path, a cancelled sale voucher is also accepted as
                     // the parent here.
-                    if ((craComprobante.Status == StatusComprobante.Timbrado || craComprobante.Status == StatusComprobante.Cancelado) && craComprobante.Origen == OrigenComprobante.Venta)
+                    if ((craComprobante.Status == StatusComprobante.Emitido || craComprobante.Status == StatusComprobante.Cancelado) && craComprobante.Origen == OrigenComprobante.Venta)
                     {
                         craWithPadre = craComprobante;
                         idCraPago = craComprobante.Id;

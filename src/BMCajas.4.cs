@@ -8,8 +8,8 @@ using Evlatia.DataLibrary.Configuration;
 using Evlatia.DataLibrary.Data;
 using Evlatia.DataLibrary.Properties;
 using Evlatia.Entities;
-using Telnotra.Data.Wrappers;
-using Telnotra.Exceptions;
+using Zeion.Data.Wrappers;
+using Zeion.Exceptions;
 using Pago = Evlatia.Entities.Pago;
 
 #endregion
@@ -43,8 +43,8 @@ namespace Evlatia.DataLibrary
             {
                 var con = cw.Connection;
                 venta = DAVentas.ObtenerVentaPorUltracredito(idCredito, con);
-                if (venta == null) throw new TelnotraException(Resources.VentaNoEncontradaNoPagoCredito);
-                if (venta.Status != StatusVenta.Autorizada) throw new TelnotraException(Resources.VentaNoAutorizadaNoPago);
+                if (venta == null) throw new ZeionException(Resources.VentaNoEncontradaNoPagoCredito);
+                if (venta.Status != StatusVenta.Autorizada) throw new ZeionException(Resources.VentaNoAutorizadaNoPago);
                 idVenta = venta.Id;
                 //buscar el comprobante de venta
                 var comprobantes = DAComprobantes.ObtenerPorVenta(idVenta, TipoComprobante.Venta, con);
@@ -57,7 +57,7 @@ namespace Evlatia.DataLibrary
                     }
 
                 if (comprobante == null)
-                    throw new TelnotraException(
+                    throw new ZeionException(
                         Resources.ComprobanteVentaNoEncontradoNoAplicarPAgo);
 
                 //buscar pagos a cobranza pendientes de vencimiento
@@ -156,7 +156,7 @@ namespace Evlatia.DataLibrary
                     if (!DAPagos.AplicarDacion(idMovimiento, pago, conn, trans))
                     {
                         var metodo = DAMetodosPago.Obtener(pago.IdMetodoPago, conn);
-                        throw new TelnotraException(Resources.PagoNoAplicadoNoContinuar,
+                        throw new ZeionException(Resources.PagoNoAplicadoNoContinuar,
                             pago.Id, metodo.Nombre, pago.Importe);
                     }
                 }
@@ -165,7 +165,7 @@ namespace Evlatia.DataLibrary
                     if (!DAPagos.InsertarPago(pagoParcialidad, userId, conn, trans))
                     {
                         var metodo = DAMetodosPago.Obtener(pagoParcialidad.IdMetodoPago, conn);
-                        throw new TelnotraException(Resources.PagoSobranteNoInsertado, metodo.Nombre,
+                        throw new ZeionException(Resources.PagoSobranteNoInsertado, metodo.Nombre,
                             pagoParcialidad.Importe);
 					}
 					// The remainder is linked to the same credit as the instalment it was split
@@ -192,7 +192,7 @@ namespace Evlatia.DataLibrary
                     // The receipt must be saved first so its Id exists before the concept is
                     // pointed at it.
                     if (!DAComprobantes.Guardar(comprobanteParcialidad, conn, trans))
-                        throw new TelnotraException(Resources.ComprobantePagoParcialNoGuardado);
+                        throw new ZeionException(Resources.ComprobantePagoParcialNoGuardado);
 
                     // idComprobante now holds the Id of the receipt just saved, no longer the Id
                     // of the sale receipt.
@@ -316,8 +316,8 @@ namespace Evlatia.DataLibrary
             {
                 var con = cw.Connection;
                 venta = DAVentas.ObtenerVentaPorUltracredito(idCredito, con);
-                if (venta == null) throw new TelnotraException(Resources.VentaNoEncontradaNoPagoCredito);
-                if (venta.Status != StatusVenta.Autorizada) throw new TelnotraException(Resources.VentaNoAutorizadaNoPago);
+                if (venta == null) throw new ZeionException(Resources.VentaNoEncontradaNoPagoCredito);
+                if (venta.Status != StatusVenta.Autorizada) throw new ZeionException(Resources.VentaNoAutorizadaNoPago);
                 idVenta = venta.Id;
                 //buscar el comprobante de venta
                 var comprobantes = DAComprobantes.ObtenerPorVenta(idVenta, TipoComprobante.Venta, con);
@@ -330,7 +330,7 @@ namespace Evlatia.DataLibrary
                     }
 
                 if (comprobante == null)
-                    throw new TelnotraException(
+                    throw new ZeionException(
                         Resources.ComprobanteVentaNoEncontradoNoAplicarPAgo);
 
                 //buscar pagos a cobranza pendientes de vencimiento
@@ -461,7 +461,7 @@ namespace Evlatia.DataLibrary
             var userId = Privilegios.ValidarPermiso(Privilegios.PERMISO_CAJA_CANCELAR_PAGOS);
             var pago = DAPagos.Obtener(idPago);
             if (pago == null)
-                throw new TelnotraException(Resources.PagoNoLocalizado);
+                throw new ZeionException(Resources.PagoNoLocalizado);
             // A payment that is already cancelled is returned unchanged, so repeating the call has
             // no further effect.
             if (pago.Status == StatusPago.Cancelado)
@@ -502,7 +502,7 @@ namespace Evlatia.DataLibrary
         public static CesionCliente ObtenerCreditosrealPorVenta(uint idVenta,
     StatusPagoCredito status = StatusPagoCredito.Programado)
         {
-            return DACreditoRealClientes.ObtenerPorVenta(idVenta);
+            return DAPagos.ObtenerCreditosrealPorVenta(idVenta);
         }
 
         /// <summary>

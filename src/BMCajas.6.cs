@@ -13,6 +13,7 @@ using Evlatia.DataLibrary.Properties;
 using Evlatia.DataLibrary.Data;
 using Evlatia.Entities;
 using TorrevelFacturas.WebserviceCrediErp;
+using Pago = Evlatia.Entities.Pago;
 
 
 
@@ -27,8 +28,8 @@ namespace Evlatia.DataLibrary
             // An invoiced sale returns its existing documents unchanged, so calling this again for
             // the same sale creates nothing new.
             if (DAComprobantes.VentaFacturada(idVenta))
-                return ObtenerComprobantes(TipoComprobante.INDEFINIDO, 0, idVenta, 0, 0, string.Empty,
-                    0, DateTime.MinValue, DateTime.MinValue, OrigenComprobante.INDEFINIDO, StatusComprobante.INDEFINIDO, 0, 0);
+                return ObtenerComprobantes(TipoComprobante.Ninguno, 0, idVenta, 0, 0, string.Empty,
+                    0, DateTime.MinValue, DateTime.MinValue, OrigenComprobante.Ninguno, StatusComprobante.Ninguno, 0, 0);
             if (DAComprobantes.VentaCancelada(idVenta))
                 throw new ZeionException(Resources.VentaCanceladaNoComprobante);
             if (DAComprobantes.VentaEsApartado(idVenta))
@@ -38,13 +39,13 @@ namespace Evlatia.DataLibrary
             // payment before a document is issued.
             if (!DAComprobantes.VentaCredito(idVenta))
                 foreach (Pago p in pagos)
-                    if (p.Status == StatusPago.PENDIENTE)
+                    if (p.Status == StatusPago.Pendiente)
                         throw new ZeionException(Resources.VentaNoPagadaNoComprobante);
             Comprobantes cs = DAComprobantes.GenerarComprobantePorVenta(idVenta, idMovimientoCaja, BMPersonal.ObtenerIdEmpleadoEnSesion());
-            Comprobante regular = cs.Find(c => c.Tipo == TipoComprobante.FACTURA && c.Origen == OrigenComprobante.VENTA);
+            Comprobante regular = cs.Find(c => c.Tipo == TipoComprobante.Factura && c.Origen == OrigenComprobante.Venta);
             // Max() picks the highest of the paid payments by the ordering Pago defines; it
             // returns null when none is paid, which the next check covers.
-            Pago mayorEfectivo = pagos.FindAll(p => p.Status == StatusPago.PAGADO && p.Tipo == TipoPago.PAGO).Max();
+            Pago mayorEfectivo = pagos.FindAll(p => p.Status == StatusPago.Pagado && p.Tipo == TipoPago.PAGO).Max();
             if (mayorEfectivo != null)
                 if (mayorEfectivo.IdMetodoPago == 11)
                 {
@@ -53,10 +54,10 @@ namespace Evlatia.DataLibrary
                     if (mayorEfectivo.IdSaldoAFavor != 0)
                         s = DASaldosAFavor.Obtener(mayorEfectivo.IdSaldoAFavor);
                     if (s != null)
-                        if (s.Origen == TipoOrigenSaldoAFavor.NOTA_DE_CREDITO)
+                        if (s.Origen == TipoOrigenSaldoAFavor.NotaDeCredito)
                         {
-                            Comprobantes cns = DAComprobantes.Obtener(TipoComprobante.FACTURA, 0,
-                                s.IdOrigen, 0, 0, "0", 0, DateTime.MinValue, DateTime.MinValue, OrigenComprobante.VENTA, 0, 0, 0);
+                            Comprobantes cns = DAComprobantes.Obtener(TipoComprobante.Factura, 0,
+                                s.IdOrigen, 0, 0, "0", 0, DateTime.MinValue, DateTime.MinValue, OrigenComprobante.Venta, 0, 0, 0);
                             // Only the first invoice found is linked.
                             Comprobante nc = (cns != null ? cns[0] : null);
                             if (nc != null)
@@ -165,8 +166,8 @@ namespace Evlatia.DataLibrary
                 }
 
             }
-            return ObtenerComprobantes(TipoComprobante.INDEFINIDO, 0, idVenta, 0, 0, string.Empty,
-                0, DateTime.MinValue, DateTime.MinValue, OrigenComprobante.INDEFINIDO, StatusComprobante.INDEFINIDO, 0, 0);
+            return ObtenerComprobantes(TipoComprobante.Ninguno, 0, idVenta, 0, 0, string.Empty,
+                0, DateTime.MinValue, DateTime.MinValue, OrigenComprobante.Ninguno, StatusComprobante.Ninguno, 0, 0);
         }
 
         public static void SustituirPagosPorUltracredito(uint idVenta, uint idMovimientoCaja)
@@ -182,9 +183,9 @@ namespace Evlatia.DataLibrary
                 Comprobante c = DAComprobantes.ObtenerPorFolio(comprobante.Tipo, comprobante.Serie, comprobante.Folio);
                 if (c != null)
                 {
-                    if (c.Status == StatusComprobante.CANCELADO)
+                    if (c.Status == StatusComprobante.Cancelado)
                         throw new ZeionException(Resources.ComprobanteCanceladoNoEdicion);
-                    if (c.Status == StatusComprobante.TIMBRADO)
+                    if (c.Status == StatusComprobante.Emitido)
                         throw new ZeionException(Resources.ComprobanteEmitidoNoEdicion);
                 }
             }
@@ -343,9 +344,9 @@ namespace Evlatia.DataLibrary
             Comprobante existente = DAComprobantes.ObtenerPorFolio(comprobante.Tipo, comprobante.Serie, comprobante.Folio);
             if (existente != null)
             {
-                if (existente.Status == StatusComprobante.CANCELADO)
+                if (existente.Status == StatusComprobante.Cancelado)
                     throw new ZeionException(Resources.ComprobanteCanceladoNoEdicion);
-                if (existente.Status == StatusComprobante.TIMBRADO)
+                if (existente.Status == StatusComprobante.Emitido)
                     throw new ZeionException(Resources.ComprobanteEmitidoNoEdicion);
                 if (existente.Status == StatusComprobante.PAGADO)
                     return true;
@@ -372,10 +373,10 @@ namespace Evlatia.DataLibrary
                     s.IdCliente = idCliente;
                     s.IdOrigen = comprobante.Id;
                     s.Origen = TipoOrigenSaldoAFavor.NOTA_DE_CREDITO_PROCESADA;
-                    s.Devolver = Logical.FALSE;
+                    s.Devolver = Logical.No;
                     s.Importe = comprobante.Importe;
                     s.Saldo = comprobante.Importe;
-                    s.Status = Status.ACTIVO;
+                    s.Status = Status.Activo;
                     s.ModificadoPor = idEmpleado;
                     // Saved in the same transaction as the note, so neither is committed without
                     // the other.

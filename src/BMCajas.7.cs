@@ -64,7 +64,7 @@ namespace Evlatia.DataLibrary
                     foreach (Pago item in eComprobante.Pagos)
                     {
                         bool esmetodocheque =
-                            DAMetodosPago.Obtener(item.IdMetodoPago).EsCheque == Logical.SI;
+                            DAMetodosPago.Obtener(item.IdMetodoPago).EsCheque == Logical.Si;
 
                         // A cheque-type payment needs its cheque data unless it is Parcial or
                         // Cancelado; one missing entry stops the whole emission.
@@ -370,7 +370,7 @@ namespace Evlatia.DataLibrary
                     throw new ZeionException(Properties.Resources.MetodoPagoNoExiste);
 
                 // el pago capturado fue el mismo
-                if (pago.IdMetodoPago == metodo.Id && metodo.EsCheque == Logical.NO)
+                if (pago.IdMetodoPago == metodo.Id && metodo.EsCheque == Logical.No)
                     throw new ZeionException(Properties.Resources.PagoNoCambioNoGuardado);
 
                 // oh no! no se puede editar un comprobante cancelado
@@ -480,7 +480,7 @@ namespace Evlatia.DataLibrary
 
                 // validar método de pago el tipo cheque deberá tener el campo de cheque capturado
                 // validar para guardar
-                if (metodo.EsCheque == Logical.SI)
+                if (metodo.EsCheque == Logical.Si)
                 {
                     // valido para guardar
                     if (cheque == null || cheque.IdBanco < 1 || String.IsNullOrWhiteSpace(cheque.Folio))

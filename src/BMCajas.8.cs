@@ -5,9 +5,9 @@ using Evlatia.DataLibrary.Data;
 using Evlatia.DataLibrary.Properties;
 using Evlatia.Entities;
 using Evlatia.Entities.Communication;
-using Telnotra;
-using Telnotra.Data.Wrappers;
-using Telnotra.Exceptions;
+using Zeion;
+using Zeion.Data.Wrappers;
+using Zeion.Exceptions;
 
 namespace Evlatia.DataLibrary
 {
@@ -54,8 +54,8 @@ namespace Evlatia.DataLibrary
                     var comprobanteComision = DAPagos.VerificarComisionFactudada(pago.Id, conn);
                     if (comprobanteComision != 0)
                     {
-                        var comprobante = DAComprobantes.Obtener(comprobanteComision, conn);
-                        throw new TelnotraException(Resources.ComisionFacturadaNoComprobante, pago.Id, comprobante.Serie, comprobante.Folio);
+                        var comprobanteFacturado = DAComprobantes.Obtener(comprobanteComision, conn);
+                        throw new ZeionException(Resources.ComisionFacturadaNoComprobante, pago.Id, comprobanteFacturado.Serie, comprobanteFacturado.Folio);
                     }
                     else
                     {
@@ -178,7 +178,7 @@ namespace Evlatia.DataLibrary
                 #region Guardar la venta
                 // Guardar la venta
                 if (!DAVentas.GuardarVenta(venta, false, conn, trans))
-                    throw new TelnotraException(Resources.VentaNoGuardadaNoComprobanteComisiones);
+                    throw new ZeionException(Resources.VentaNoGuardadaNoComprobanteComisiones);
 
                 // The id is read after saving because GuardarVenta sets it on the entity. The
                 // line, the invoice and the final step all depend on it.
@@ -200,9 +200,9 @@ namespace Evlatia.DataLibrary
                 {
                     Autorizaciones autorizaciones = DAAutorizaciones.ObtenerPorVenta(idVenta, conn);
                     if (autorizaciones.Count > 0)
-                        throw new TelnotraException(autorizaciones[0].Descripcion);
+                        throw new ZeionException(autorizaciones[0].Descripcion);
 
-                    throw new TelnotraException(Resources.VentaNoAutorizadaNoComprobanteComisiones);
+                    throw new ZeionException(Resources.VentaNoAutorizadaNoComprobanteComisiones);
                 }
                 #endregion
 
@@ -210,7 +210,7 @@ namespace Evlatia.DataLibrary
 
                 // Guardar el comprobante
                 if (!DAComprobantes.Guardar(comprobante, conn, trans))
-                    throw new TelnotraException(Resources.ComprobanteComisionesNoGuardado);
+                    throw new ZeionException(Resources.ComprobanteComisionesNoGuardado);
 
                 // Like the sale, the invoice id is only known after saving. The concept and every
                 // commission link refer to it.
@@ -440,27 +440,27 @@ namespace Evlatia.DataLibrary
             // status.
             Venta venta = BMVentas.ObtenerVenta(registro.IdVenta);
             if (venta == null)
-                throw new TelnotraException(Resources.VentaNoExiste);
+                throw new ZeionException(Resources.VentaNoExiste);
             if (venta.Status == StatusVenta.Cancelada)
-                throw new TelnotraException(Resources.VentaCanceladaNoPolizaSeguro);
+                throw new ZeionException(Resources.VentaCanceladaNoPolizaSeguro);
             if (venta.Status != StatusVenta.Pagada)
-                throw new TelnotraException(Resources.VentaNoAutorizadaNoPolizaSeguro);
+                throw new ZeionException(Resources.VentaNoAutorizadaNoPolizaSeguro);
             if (venta.Facturada == Logical.No)
-                throw new TelnotraException(Resources.VentaNoFacturadaNoPolizaSeguro);
+                throw new ZeionException(Resources.VentaNoFacturadaNoPolizaSeguro);
 
             // The invoice comes from IdFactura on the record and must exist and not be cancelled.
             // Its date becomes the start of the coverage.
             Comprobante comprobante = DAComprobantes.Obtener(registro.IdFactura);
             if (comprobante == null)
-                throw new TelnotraException(Resources.FacturaNoExisteNoPolizaSeguro);
+                throw new ZeionException(Resources.FacturaNoExisteNoPolizaSeguro);
             if (comprobante.Status == StatusComprobante.Cancelado)
-                throw new TelnotraException(Resources.FacturaCanceladaNoPolizaSeguro);
+                throw new ZeionException(Resources.FacturaCanceladaNoPolizaSeguro);
 
             // Only a sale whose credit policy includes insurance may have a policy. The term of
             // that policy sets how long the coverage lasts.
             PoliticaCredito politica = DAPoliticasCredito.Obtener(venta.IdPolitica);
             if (politica.Seguro == Logical.No)
-                throw new TelnotraException(Resources.PoliticaNoPolizaSeguro);
+                throw new ZeionException(Resources.PoliticaNoPolizaSeguro);
 
             Plazo plazo = BMPoliticas.ObtenerPlazo(politica.IdPlazo);
 
@@ -759,7 +759,7 @@ namespace Evlatia.DataLibrary
                     if (idContrarecibo != 0)
                     {
                         Contrarecibo contraRecibo = DAContrarecibos.Obtener(idContrarecibo, conn);
-                        throw new TelnotraException(Resources.PagoEnContrareciboNoContrarecibo, pago.Id, contraRecibo.Id, contraRecibo.Fecha);
+                        throw new ZeionException(Resources.PagoEnContrareciboNoContrarecibo, pago.Id, contraRecibo.Id, contraRecibo.Fecha);
                     }
                     else
                     {
@@ -790,7 +790,7 @@ namespace Evlatia.DataLibrary
                 #region Guardar el contrarecibo
                 // Guardar el contrarecibo
                 if (!DAContrarecibos.Guardar(registro, conn, trans))
-                    throw new TelnotraException(Resources.ContrareciboNoGuardado);
+                    throw new ZeionException(Resources.ContrareciboNoGuardado);
 
                 // The id is only known after saving, and every payment link needs it.
                 idContrarecibo = registro.Id;

@@ -5,8 +5,8 @@ using Evlatia.Entities;
 using System;
 using System.Data;
 using System.Linq;
-using Telnotra.Data.Wrappers;
-using Telnotra.Exceptions;
+using Zeion.Data.Wrappers;
+using Zeion.Exceptions;
 
 namespace Evlatia.DataLibrary
 {
@@ -15,7 +15,7 @@ namespace Evlatia.DataLibrary
     /// </summary>
     /// <seealso cref="Evlatia.Entities.MetodoPago" />
     /// <seealso cref="Evlatia.Entities.Pago" />
-    public class BMCajas
+    public partial class BMCajas
     {
         /// <summary>
         /// Clave de cliente "general" para cobro en caja
@@ -326,7 +326,7 @@ namespace Evlatia.DataLibrary
         /// <returns>Colección obtenida</returns>
         static public Pagos ObtenerPagosParaContrareciboTaltavel(DateTime fecha)
         {
-            return DAPagos.ObtenerParaContrareciboTaltavel(fecha);
+            return DAPagos.ObtenerParaContrareciboUltrahogar(fecha);
         }
 
         /// <summary>
@@ -574,16 +574,16 @@ namespace Evlatia.DataLibrary
                 var transaction = wrapper.Transaction;
                 //Validaciones
                 pago = DAPagos.Obtener(idPago, connection);
-                if (pago == null) throw new TelnotraException(Resources.PagoNoLocalizado);
+                if (pago == null) throw new ZeionException(Resources.PagoNoLocalizado);
                 // An already applied payment is returned as it is, before anything is written, so
                 // repeating the call for the same payment has no further effect and never reaches
                 // Commit.
                 if (pago.Status == StatusPago.Aplicado) return pago;//Si ya se aplicó el pago
-                if (pago.Status == StatusPago.Cancelado) throw new TelnotraException(Resources.PagoCancelado);//No se puede aplicar un pago cancelado
+                if (pago.Status == StatusPago.Cancelado) throw new ZeionException(Resources.PagoCancelado);//No se puede aplicar un pago cancelado
                 Venta venta = DAVentas.ObtenerVenta(pago.IdVenta, false, connection);
                 // A payment can be applied only when its sale is authorized. A cancelled payment
                 // is rejected before this point.
-                if (venta.Status != StatusVenta.Autorizada) throw new TelnotraException(Resources.VentaNoAutorizadaNoPago);
+                if (venta.Status != StatusVenta.Autorizada) throw new ZeionException(Resources.VentaNoAutorizadaNoPago);
                 //Se obtienen los pagos generados de la misma venta
                 var pagos = DAPagos.ObtenerPorVenta(pago.IdVenta).FindAll(p => p.Status == StatusPago.Generado);
 
@@ -601,7 +601,7 @@ namespace Evlatia.DataLibrary
                 var metodo = DAMetodosPago.Obtener(idMetodoPago, connection);
                 // The new method is looked up after the payment's method id has already been
                 // overwritten in memory. A missing method aborts before anything is written.
-                if (metodo == null) throw new TelnotraException(Resources.MetodoPagoNoExiste);
+                if (metodo == null) throw new ZeionException(Resources.MetodoPagoNoExiste);
 
                 //Se obtiene el método de pago y si se requiere el saldo
                 SaldoAFavor saldo = null;
@@ -614,12 +614,12 @@ namespace Evlatia.DataLibrary
                     {
                         //Se obtiene el saldo a favor y no está cancelado
                         saldo = DASaldosAFavor.Obtener(idSaldo, connection);
-                        if (saldo == null) throw new TelnotraException(Resources.SaldoAFavorNoExiste);
-                        if (saldo.Status == Status.Cancelado) throw new TelnotraException(Resources.SaldoAFavorNoDisponible);
+                        if (saldo == null) throw new ZeionException(Resources.SaldoAFavorNoExiste);
+                        if (saldo.Status == Status.Cancelado) throw new ZeionException(Resources.SaldoAFavorNoDisponible);
                         // A balance below one cent counts as used up. The importe is then capped
                         // at the available balance: a balance of 150.00 against an importe of
                         // 200.00 applies only 150.00.
-                        if (saldo.Saldo < 0.01m) throw new TelnotraException(Resources.SaldoAFavorNoSaldoDisponible);
+                        if (saldo.Saldo < 0.01m) throw new ZeionException(Resources.SaldoAFavorNoSaldoDisponible);
                         //Importe máximo a aplicar
                         if (saldo.Saldo < importe) importe = saldo.Saldo;
                     }
@@ -647,7 +647,7 @@ namespace Evlatia.DataLibrary
                     {
                         //Se agrega la validación del banco emisor y el número de cheque
                         if (cheque == null || cheque.IdBanco < 1 || string.IsNullOrWhiteSpace(cheque.Folio))
-                            throw new TelnotraException(Resources.FaltaInfoChequePagoNoAplicado);
+                            throw new ZeionException(Resources.FaltaInfoChequePagoNoAplicado);
                     }
                     // The cheque is linked and saved only when the cheque condition above holds.
                     // For the methods whose cheque data is not forced, a cheque is saved only if
@@ -663,7 +663,7 @@ namespace Evlatia.DataLibrary
                         cheque.ModificadoPor = idEmpleado;
                         //Se guarda el cheque
                         if (!DACheques.Guardar(cheque, connection, transaction))
-                            throw new TelnotraException(Resources.ChequeNoGuardadoNoAplicarPago);
+                            throw new ZeionException(Resources.ChequeNoGuardadoNoAplicarPago);
                     }
                 }
 
@@ -687,14 +687,14 @@ namespace Evlatia.DataLibrary
                         // If the balance cannot be consumed, the exception aborts before Commit,
                         // so the payment and any cheque are not committed either.
                         if (!DASaldosAFavor.Aplicar(idSaldo, app.Id, idEmpleado, connection, transaction))
-                            throw new TelnotraException(Resources.SaldoAFavorNoAplicado);
+                            throw new ZeionException(Resources.SaldoAFavorNoAplicado);
 
                         //Si el pago es de devolución y el saldo es del mismo documento, quiere decir que
                         //se canjeará por la nota de crédito, y por lo tanto sustituiremos el comprobante
                         if (app.Tipo == TipoPago.Devolucion && saldo.Origen == TipoOrigenSaldoAFavor.NotaDeCredito)
                         {
                             //Se obtiene el comprobante original
-                            var original = DAComprobantes.Obtener(TipoComprobante.Factura, idOrigen: saldo.IdOrigen);
+                            var original = DAComprobantes.Obtener(TipoComprobante.Factura, 0, saldo.IdOrigen, 0, 0, "0", 0, DateTime.MinValue, DateTime.MinValue, OrigenComprobante.Venta, 0, 0, 0);
                             // Only the first matching invoice of the balance's origin is replaced
                             // when a return payment is settled with a credit note balance.
                             if (original != null && original.Count() > 0)
@@ -747,7 +747,7 @@ namespace Evlatia.DataLibrary
                 var tabla = ds.Tables[0];
                 if (tabla.Rows.Count > 0)
                     if (tabla.Rows[0]["autorizado"].ToString() == "1")
-                        throw new TelnotraException(Resources.corteautorizado);
+                        throw new ZeionException(Resources.corteautorizado);
             }
             // For a cut that is completed but not authorized, the change is allowed only when the
             // modification permission check returns a non-zero employee.
@@ -761,7 +761,7 @@ namespace Evlatia.DataLibrary
                     {
                         var permiso = Privilegios.ValidarPermiso(Privilegios.PERMISO_CAJA_MODIFICACIONMETODOSPAGO);
                         if (permiso == 0)
-                            throw new TelnotraException(Resources.corterealizado);
+                            throw new ZeionException(Resources.corterealizado);
                     }
             }
             if (Importec > 0)
@@ -794,7 +794,7 @@ namespace Evlatia.DataLibrary
                 var tabla = ds.Tables[0];
                 if (tabla.Rows.Count > 0)
                     if (tabla.Rows[0]["autorizado"].ToString() == "1")
-                        throw new TelnotraException(Resources.corteautorizado);
+                        throw new ZeionException(Resources.corteautorizado);
             }
             var ds1 = DAPagos.consultarRealizarcorte(Idsucursal, FechaInicial, 0);
             if (ds1.Tables.Count > 0)
@@ -806,7 +806,7 @@ namespace Evlatia.DataLibrary
                     {
                         var permiso = Privilegios.ValidarPermiso(Privilegios.PERMISO_CAJA_MODIFICACIONMETODOSPAGO);
                         if (permiso == 0)
-                            throw new TelnotraException(Resources.corterealizado);
+                            throw new ZeionException(Resources.corterealizado);
                     }
             }
             var permiso1 = Privilegios.ValidarPermiso(Privilegios.PERMISO_CAJA_ALTAFICHA);
@@ -833,7 +833,7 @@ namespace Evlatia.DataLibrary
                 var tabla = ds.Tables[0];
                 if (tabla.Rows.Count > 0)
                     if (tabla.Rows[0]["autorizado"].ToString() == "1")
-                        throw new TelnotraException(Resources.corteautorizado);
+                        throw new ZeionException(Resources.corteautorizado);
             }
             var ds1 = DAPagos.consultarRealizarcorte(Idsucursal, FechaInicial, 0);
             if (ds1.Tables.Count > 0)
@@ -845,7 +845,7 @@ namespace Evlatia.DataLibrary
                     {
                         var permiso = Privilegios.ValidarPermiso(Privilegios.PERMISO_CAJA_MODIFICACIONMETODOSPAGO);
                         if (permiso == 0)
-                            throw new TelnotraException(Resources.corterealizado);
+                            throw new ZeionException(Resources.corterealizado);
                     }
             }
             var permiso1 = Privilegios.ValidarPermiso(Privilegios.PERMISO_CAJA_ALTAFICHA);
@@ -879,7 +879,7 @@ namespace Evlatia.DataLibrary
                 var tabla = ds.Tables[0];
                 if (tabla.Rows.Count > 0)
                     if (tabla.Rows[0]["autorizado"].ToString() == "1")
-                        throw new TelnotraException(Resources.corteautorizado);
+                        throw new ZeionException(Resources.corteautorizado);
             }
             var ds1 = DAPagos.consultarRealizarcorte(Idsucursal, FechaInicial, 0);
             if (ds1.Tables.Count > 0)
@@ -891,7 +891,7 @@ namespace Evlatia.DataLibrary
                     {
                         var permiso = Privilegios.ValidarPermiso(Privilegios.PERMISO_CAJA_MODIFICACIONMETODOSPAGO);
                         if (permiso == 0)
-                            throw new TelnotraException(Resources.corterealizado);
+                            throw new ZeionException(Resources.corterealizado);
                     }
             }
             var permiso1 = Privilegios.ValidarPermiso(Privilegios.PERMISO_CAJA_ALTAFICHA);
@@ -920,7 +920,7 @@ namespace Evlatia.DataLibrary
                 var tabla = ds.Tables[0];
                 if (tabla.Rows.Count > 0)
                     if (tabla.Rows[0]["autorizado"].ToString() == "1")
-                        throw new TelnotraException(Resources.corteautorizado);
+                        throw new ZeionException(Resources.corteautorizado);
             }
             var ds1 = DAPagos.consultarRealizarcorte(Idsucursal, FechaInicial, 0);
             if (ds1.Tables.Count > 0)
@@ -932,7 +932,7 @@ namespace Evlatia.DataLibrary
                     {
                         var permiso = Privilegios.ValidarPermiso(Privilegios.PERMISO_CAJA_MODIFICACIONMETODOSPAGO);
                         if (permiso == 0)
-                            throw new TelnotraException(Resources.corterealizado);
+                            throw new ZeionException(Resources.corterealizado);
                     }
             }
             if (Importec > 0)
@@ -965,7 +965,7 @@ namespace Evlatia.DataLibrary
                 var tabla = ds.Tables[0];
                 if (tabla.Rows.Count > 0)
                     if (tabla.Rows[0]["autorizado"].ToString() == "1")
-                        throw new TelnotraException(Resources.corteautorizado);
+                        throw new ZeionException(Resources.corteautorizado);
             }
             var ds1 = DAPagos.consultarRealizarcorte(Idsucursal, FechaInicial, 0);
             if (ds1.Tables.Count > 0)
@@ -977,7 +977,7 @@ namespace Evlatia.DataLibrary
                     {
                         var permiso = Privilegios.ValidarPermiso(Privilegios.PERMISO_CAJA_MODIFICACIONMETODOSPAGO);
                         if (permiso == 0)
-                            throw new TelnotraException(Resources.corterealizado);
+                            throw new ZeionException(Resources.corterealizado);
                     }
             }
             var permiso1 = Privilegios.ValidarPermiso(Privilegios.PERMISO_CAJA_ALTAFICHA);

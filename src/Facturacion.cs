@@ -3,8 +3,8 @@ using Evlatia.DataLibrary;
 using Evlatia.DataLibrary.Data;
 using Evlatia.DataLibrary.Properties;
 using Evlatia.Entities;
-using Telnotra.Data.Wrappers;
-using Telnotra.Exceptions;
+using Zeion.Data.Wrappers;
+using Zeion.Exceptions;
 
 namespace Evlatia.DataLibrary
 {

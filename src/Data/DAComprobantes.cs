@@ -3,10 +3,10 @@ using System.Data;
 using System.Data.Common;
 using Evlatia.DataLibrary.Configuration;
 using Evlatia.Entities;
-using Telnotra.Data;
-using Telnotra.Data.Commands;
-using Telnotra.Data.Wrappers;
-using Telnotra.Entities;
+using Zeion.Data;
+using Zeion.Data.Commands;
+using Zeion.Data.Wrappers;
+using Zeion.Entities;
 
 namespace Evlatia.DataLibrary.Data
 {

@@ -21,7 +21,7 @@ namespace Evlatia.DataLibrary.Data
 
 			commandToExecute["P_Id"] = id;
 
-			using (ConnectionWrapper cw = new ConnectionWrapper(Globales.ConnectionString))
+			using (ConnectionWrapper cw = new ConnectionWrapper(Globales.ConnectionString, conexion))
 			{
 				using (DbDataReader reader = SqlHelper.ExecuteReader(cw, commandToExecute))
 				{
@@ -43,7 +43,7 @@ namespace Evlatia.DataLibrary.Data
 
 			commandToExecute["P_Id"] = registro.Id;
 
-			using (ConnectionWrapper cw = new ConnectionWrapper(Globales.ConnectionString))
+			using (ConnectionWrapper cw = new ConnectionWrapper(Globales.ConnectionString, conexion))
 			{
 				using (DbDataReader reader = SqlHelper.ExecuteReader(cw, commandToExecute))
 				{

@@ -29,7 +29,7 @@ namespace Evlatia.DataLibrary.Data
 			// id.
 			commandToExecute.Parameters["P_Id"].Direction = ParameterDirection.InputOutput;
 
-			using (ConnectionWrapper cw = new ConnectionWrapper(Globales.ConnectionString))
+			using (ConnectionWrapper cw = new ConnectionWrapper(Globales.ConnectionString, conexion))
 			{
 				using (DbDataReader reader = SqlHelper.ExecuteReader(cw, commandToExecute))
 				{
@@ -50,7 +50,7 @@ namespace Evlatia.DataLibrary.Data
 
 			commandToExecute["P_Id"] = id;
 
-			using (ConnectionWrapper cw = new ConnectionWrapper(Globales.ConnectionString))
+			using (ConnectionWrapper cw = new ConnectionWrapper(Globales.ConnectionString, conexion))
 			{
 				using (DbDataReader reader = SqlHelper.ExecuteReader(cw, commandToExecute))
 				{

@@ -1413,7 +1413,7 @@ namespace Evlatia.DataLibrary.Data
             command["P_IdVenta"] = idVenta;
             using (ConnectionWrapper connection = new ConnectionWrapper(Globales.ConnectionString, conexion))
             {
-                return command.GetCollection(Globales.ConnectionString, typeof(CesionCliente), conexion) as CesionCliente;
+                return command.GetEntity(Globales.ConnectionString, typeof(CesionCliente), conexion) as CesionCliente;
             }
         }
         /// <summary>

@@ -1,0 +1,21 @@
+-- Catalogue rows that the code names by id or constant.
+
+-- The administrator holds every permission (Privilegios.PERMISO_*).
+INSERT INTO Empleados (Id, Nombre) VALUES (1, 'ADMINISTRADOR');
+INSERT INTO EmpleadosPermisos (IdEmpleado, CvePermiso) VALUES
+	(1, 'AUDITORIA_GENERAR_SALDOAFAVOR'), (1, 'CAJA_ABRIR'), (1, 'CAJA_ALTAFICHA'), (1, 'CAJA_APLICAR_PAGOS'),
+	(1, 'CAJA_CANCELAR_PAGOS'), (1, 'CAJA_CANCELAR_PAGOS_APLICADOS'), (1, 'CAJA_CONTRARECIBO_ULTRACREDITOS'),
+	(1, 'CAJA_CORREGIR_PAGOS'), (1, 'CAJA_FACTURAR_COMISIONES'), (1, 'CAJA_GENERAR_NOTAS_CREDITO'),
+	(1, 'CAJA_MODIFICACIONMETODOSPAGO'), (1, 'CAJA_REALIZARCORTE'), (1, 'COBRANZA_AJUSTAR_IMPORTE_PAGOS'),
+	(1, 'COBRANZA_CARGO_PAGOS_CREDITOS'), (1, 'COBRANZA_CONSULTA_PAGOS_CREDITOS'), (1, 'COBRANZA_ELIMINAR_COMISION');
+
+-- Payment methods 1 (cash), 5 (Ultracrédito), 11 (credit balance) and 26 (remainder of a dación).
+INSERT INTO MetodosPago (Id, Nombre, Clave, ClaveSAT, CveGeneraSaldo, CveAplicaSaldo, CveCheque, CveComision, CveCredito, CveStatus, ModificadoPor) VALUES
+	(1, 'EFECTIVO', '01', '01', 'N', 'N', 'N', 'N', 'N', 'ACT', 1),
+	(5, 'ULTRACREDITO', '99', '99', 'N', 'N', 'N', 'N', 'S', 'ACT', 1),
+	(11, 'SALDO A FAVOR', '17', '17', 'N', 'S', 'N', 'N', 'N', 'ACT', 1),
+	(26, 'DACION EN PAGO', '12', '12', 'N', 'N', 'N', 'N', 'N', 'ACT', 1);
+
+-- Forms of credit 3 (cash sale), 18 and 19 (Ultracrédito).
+INSERT INTO FormasCredito (Id, Nombre) VALUES (3, 'CONTADO'), (18, 'ULTRACREDITO'), (19, 'ULTRACREDITO PARCIAL');
+INSERT INTO FormasCreditoMetodosPago (IdFormaCredito, IdMetodoPago) VALUES (3, 1), (3, 11), (18, 5), (19, 5);
