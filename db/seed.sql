@@ -19,3 +19,9 @@ INSERT INTO MetodosPago (Id, Nombre, Clave, ClaveSAT, CveGeneraSaldo, CveAplicaS
 -- Forms of credit 3 (cash sale), 18 and 19 (Ultracrédito).
 INSERT INTO FormasCredito (Id, Nombre) VALUES (3, 'CONTADO'), (18, 'ULTRACREDITO'), (19, 'ULTRACREDITO PARCIAL');
 INSERT INTO FormasCreditoMetodosPago (IdFormaCredito, IdMetodoPago) VALUES (3, 1), (3, 11), (18, 5), (19, 5);
+
+-- Branch 95 prints tickets instead of invoices; its region carries the IVA rate.
+INSERT INTO Regiones (Id, Nombre, IVA) VALUES (1, 'CENTRO', 0.16);
+INSERT INTO Direcciones (Id, Calle, NumeroExterior, Colonia, Municipio, Estado, CodigoPostal, Pais) VALUES
+	(1, 'AV. JUAREZ', '100', 'CENTRO', 'GUADALAJARA', 'JALISCO', '44100', 'MEXICO');
+INSERT INTO Sucursales (Id, Nombre, IdRegion, IdDireccion) VALUES (95, 'SUCURSAL TICKETS', 1, 1);

@@ -94,6 +94,7 @@ namespace Evlatia.DataLibrary.Data
 		{
 			Command commandToExecute = CommandsHelper.GetCommand("MovimientosCaja.Validar");
 
+			commandToExecute["P_IdMovimiento"] = idMovimientoCaja;
 			commandToExecute["P_Usuario"] = idUsuario;
 
 			using (ConnectionWrapper cw = new ConnectionWrapper(Globales.ConnectionString, conexion))

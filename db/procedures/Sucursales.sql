@@ -1,0 +1,8 @@
+DELIMITER ;;
+
+CREATE PROCEDURE Sucursales_ObtenerPorId(IN P_Id INT UNSIGNED)
+BEGIN
+	SELECT * FROM Sucursales WHERE Id = P_Id;
+END;;
+
+DELIMITER ;
