@@ -126,11 +126,250 @@ CREATE TABLE Pagos (
 	IdMetodoPago INT UNSIGNED NOT NULL DEFAULT 0,
 	IdSaldoAFavor INT UNSIGNED NOT NULL DEFAULT 0,
 	IdMovimiento INT UNSIGNED NOT NULL DEFAULT 0,
+	IdBanco INT UNSIGNED NOT NULL DEFAULT 0,
 	Importe DECIMAL(18,2) NOT NULL,
 	FechaProgramada DATETIME NULL,
 	FechaPago DATETIME NULL,
 	CveTipo VARCHAR(3) NOT NULL,
 	CveStatus VARCHAR(3) NOT NULL,
 	Observaciones VARCHAR(500) NULL,
+	ModificadoPor INT UNSIGNED NOT NULL DEFAULT 0
+) ENGINE=InnoDB;
+
+-- Cash cut, deposit slips, vouchers and ledger entries (issue 8). Flags are CHAR(1) '0'/'1' so that the
+-- callers, which compare them as text with "1", read them as such.
+
+-- The daily cut of a branch: CveStatus '1' once made (with the day's total), Autorizado '1' once authorized.
+CREATE TABLE Cortes (
+	Id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+	IdSucursal INT UNSIGNED NOT NULL,
+	Fecha DATETIME NOT NULL,
+	Importe DECIMAL(18,2) NOT NULL DEFAULT 0,
+	CveStatus CHAR(1) NOT NULL DEFAULT '0',
+	Autorizado CHAR(1) NOT NULL DEFAULT '0',
+	RealizadoPor INT UNSIGNED NOT NULL DEFAULT 0,
+	FechaRealizado DATETIME NULL,
+	AutorizadoPor INT UNSIGNED NOT NULL DEFAULT 0,
+	FechaAutorizado DATETIME NULL,
+	UNIQUE KEY (IdSucursal, Fecha)
+) ENGINE=InnoDB;
+
+-- The payments taken at the till that a cut counts: not cancelled, with their cash movement's branch and day.
+CREATE VIEW PagosCorte AS
+	SELECT p.Id, p.IdVenta, p.IdMetodoPago, p.IdBanco, p.IdMovimiento, m.IdCaja, m.IdSucursal, p.Importe, p.FechaPago,
+		DATE(p.FechaPago) AS Fecha, p.CveTipo, p.CveStatus
+	FROM Pagos p JOIN MovimientosCaja m ON m.Id = p.IdMovimiento
+	WHERE p.IdMovimiento <> 0 AND p.CveStatus <> 'CAN';
+
+-- Bank deposit slips (fichas) of a branch's cut date; ImporteC is the second amount (Importec).
+CREATE TABLE Fichas (
+	Id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+	IdSucursal INT UNSIGNED NOT NULL,
+	Fecha DATETIME NOT NULL,
+	IdBanco INT UNSIGNED NOT NULL,
+	FechaDeposito DATETIME NULL,
+	TipoFicha VARCHAR(20) NULL,
+	Importe DECIMAL(18,2) NOT NULL,
+	Referencia VARCHAR(60) NULL,
+	ImporteC DECIMAL(18,2) NOT NULL DEFAULT 0,
+	ModificadoPor INT UNSIGNED NOT NULL DEFAULT 0,
+	KEY (IdSucursal, Fecha)
+) ENGINE=InnoDB;
+
+-- Card vouchers of a branch's cut date.
+CREATE TABLE Vouchers (
+	Id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+	IdSucursal INT UNSIGNED NOT NULL,
+	Fecha DATETIME NOT NULL,
+	IdBanco INT UNSIGNED NOT NULL,
+	FechaDeposito DATETIME NULL,
+	TipoFicha VARCHAR(20) NULL,
+	Importe DECIMAL(18,2) NOT NULL,
+	Referencia VARCHAR(60) NULL,
+	ModificadoPor INT UNSIGNED NOT NULL DEFAULT 0,
+	KEY (IdSucursal, Fecha)
+) ENGINE=InnoDB;
+
+-- Ledger entries (partidas) of the cut's accounting policy; Generada '1' once the policy was generated with them.
+CREATE TABLE PartidasCorte (
+	Id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+	IdSucursal INT UNSIGNED NOT NULL,
+	Fecha DATETIME NOT NULL,
+	Referencia VARCHAR(60) NULL,
+	Concepto VARCHAR(200) NULL,
+	Importe DECIMAL(18,2) NOT NULL,
+	TipoAsiento VARCHAR(10) NULL,
+	Generada CHAR(1) NOT NULL DEFAULT '0',
+	ModificadoPor INT UNSIGNED NOT NULL DEFAULT 0,
+	KEY (IdSucursal, Fecha)
+) ENGINE=InnoDB;
+
+-- Supplier egress ledger entries, grouped in a policy by date, account key and reference key.
+CREATE TABLE PartidasProveedores (
+	Id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+	Fecha DATETIME NOT NULL,
+	Cuenta VARCHAR(60) NULL,
+	Referencia VARCHAR(60) NULL,
+	Concepto VARCHAR(200) NULL,
+	Importe DECIMAL(18,2) NOT NULL,
+	TipoAsiento VARCHAR(10) NULL,
+	CuentaClave VARCHAR(60) NOT NULL,
+	ReferenciaClave VARCHAR(60) NOT NULL,
+	Autorizado CHAR(1) NOT NULL DEFAULT '0',
+	Generada CHAR(1) NOT NULL DEFAULT '0',
+	ModificadoPor INT UNSIGNED NOT NULL DEFAULT 0,
+	KEY (CuentaClave, ReferenciaClave, Fecha)
+) ENGINE=InnoDB;
+
+-- Supplier credit-note ledger entries, grouped in a policy by the credit note's comprobante.
+CREATE TABLE PartidasProveedoresNC (
+	Id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+	IdComprobante INT UNSIGNED NOT NULL,
+	Cuenta VARCHAR(60) NULL,
+	Referencia VARCHAR(60) NULL,
+	Concepto VARCHAR(200) NULL,
+	Importe DECIMAL(18,2) NOT NULL,
+	TipoAsiento VARCHAR(10) NULL,
+	Autorizado CHAR(1) NOT NULL DEFAULT '0',
+	Generada CHAR(1) NOT NULL DEFAULT '0',
+	ModificadoPor INT UNSIGNED NOT NULL DEFAULT 0,
+	KEY (IdComprobante)
+) ENGINE=InnoDB;
+
+-- Accounting accounts, searched by credit request (Solicitud) or name.
+CREATE TABLE CuentasContables (
+	Id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+	Cuenta VARCHAR(30) NOT NULL,
+	Nombre VARCHAR(150) NOT NULL,
+	Solicitud VARCHAR(30) NULL,
+	KEY (Solicitud)
+) ENGINE=InnoDB;
+
+-- Sale payments and customer credit balances (issue 4).
+
+-- Customers; client 1 is BMCajas.PUBLICO_GENERAL.
+CREATE TABLE Clientes (
+	Id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+	Nombre VARCHAR(150) NOT NULL,
+	Email VARCHAR(150) NULL,
+	idprospecto INT NULL,
+	ModificadoPor INT UNSIGNED NOT NULL DEFAULT 0
+) ENGINE=InnoDB;
+
+-- Instalment terms: Duracion periods of CveTipo (DIA, SEM, MES, ANI).
+CREATE TABLE Plazos (
+	Id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+	CveTipo VARCHAR(3) NOT NULL,
+	Duracion INT UNSIGNED NOT NULL
+) ENGINE=InnoDB;
+
+-- A sale's credit policy: its form of credit and its term (IdPlazo 0: no term, paid at once).
+CREATE TABLE PoliticasCredito (
+	Id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+	Nombre VARCHAR(100) NOT NULL,
+	IdFormaCredito INT UNSIGNED NOT NULL,
+	IdPlazo INT UNSIGNED NOT NULL DEFAULT 0,
+	CveSeguro VARCHAR(1) NOT NULL DEFAULT 'N'
+) ENGINE=InnoDB;
+
+-- Sale headers; CveStatus AUT/PAG/CAN, CveTipo APA (layaway) or FIN. The balance (Saldo) is not stored:
+-- Ventas_ObtenerPorId computes it as Importe less the payments collected at the till.
+CREATE TABLE Ventas (
+	Id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+	IdCliente INT UNSIGNED NOT NULL,
+	IdRazonSocial INT UNSIGNED NOT NULL DEFAULT 1,
+	IdDireccion INT UNSIGNED NOT NULL DEFAULT 0,
+	IdSucursal INT UNSIGNED NOT NULL,
+	IdVendedor INT UNSIGNED NOT NULL DEFAULT 0,
+	IdPolitica INT UNSIGNED NOT NULL,
+	FechaVenta DATETIME NOT NULL,
+	Subtotal DECIMAL(18,2) NOT NULL DEFAULT 0,
+	Impuesto DECIMAL(18,2) NOT NULL DEFAULT 0,
+	PorcentajeImpuesto DECIMAL(7,4) NOT NULL DEFAULT 0,
+	Importe DECIMAL(18,2) NOT NULL,
+	Descuento DECIMAL(18,2) NOT NULL DEFAULT 0,
+	Enganche DECIMAL(18,2) NOT NULL DEFAULT 0,
+	CveTipo VARCHAR(3) NOT NULL,
+	CveStatus VARCHAR(3) NOT NULL,
+	CveCobrada VARCHAR(1) NOT NULL DEFAULT 'N',
+	CveFacturada VARCHAR(1) NOT NULL DEFAULT 'N',
+	CveFinalizado VARCHAR(1) NOT NULL DEFAULT 'N',
+	ModificadoPor INT UNSIGNED NOT NULL DEFAULT 0
+) ENGINE=InnoDB;
+
+-- Delivery (transport) orders and the sales each one carries.
+CREATE TABLE OrdenesTransporte (
+	Id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+	Fecha DATETIME NOT NULL
+) ENGINE=InnoDB;
+
+CREATE TABLE OrdenesTransporteVentas (
+	IdOrden INT UNSIGNED NOT NULL,
+	IdVenta INT UNSIGNED NOT NULL,
+	PRIMARY KEY (IdOrden, IdVenta)
+) ENGINE=InnoDB;
+
+-- Customer credit balances. CveStatus NUE while Saldo is left, COM once used up, CAN cancelled. A refund is
+-- authorized (CveDevolver S, ImporteDevolucion) and then paid out from a cash movement.
+CREATE TABLE SaldosAFavor (
+	Id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+	CveOrigen VARCHAR(3) NOT NULL,
+	IdOrigen INT UNSIGNED NOT NULL DEFAULT 0,
+	IdCliente INT UNSIGNED NOT NULL,
+	Importe DECIMAL(18,2) NOT NULL,
+	Saldo DECIMAL(18,2) NOT NULL,
+	CveDevolver VARCHAR(1) NOT NULL DEFAULT 'N',
+	ImporteDevolucion DECIMAL(18,2) NOT NULL DEFAULT 0,
+	IdMovimientoDevolucion INT UNSIGNED NOT NULL DEFAULT 0,
+	FechaDevolucion DATETIME NULL,
+	CveStatus VARCHAR(3) NOT NULL,
+	ModificadoPor INT UNSIGNED NOT NULL DEFAULT 0
+) ENGINE=InnoDB;
+
+-- Comprobantes (invoices, receipts, credit notes); Folio runs per Serie.
+CREATE TABLE Comprobantes (
+	Id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+	CveTipo VARCHAR(3) NOT NULL,
+	CveOrigen VARCHAR(3) NOT NULL,
+	CveStatus VARCHAR(3) NOT NULL,
+	IdMovimiento INT UNSIGNED NOT NULL DEFAULT 0,
+	IdVenta INT UNSIGNED NOT NULL DEFAULT 0,
+	IdRazonSocial INT UNSIGNED NOT NULL DEFAULT 0,
+	IdDireccion INT UNSIGNED NOT NULL DEFAULT 0,
+	Serie VARCHAR(10) NULL,
+	Folio INT UNSIGNED NOT NULL DEFAULT 0,
+	Fecha DATETIME NOT NULL,
+	PorcentajeImpuesto DECIMAL(7,4) NOT NULL DEFAULT 0,
+	PorcentajeInteres DECIMAL(7,4) NOT NULL DEFAULT 0,
+	Subtotal DECIMAL(18,2) NOT NULL DEFAULT 0,
+	PrimerPago DECIMAL(18,2) NOT NULL DEFAULT 0,
+	Intereses DECIMAL(18,2) NOT NULL DEFAULT 0,
+	Impuesto DECIMAL(18,2) NOT NULL DEFAULT 0,
+	Importe DECIMAL(18,2) NOT NULL DEFAULT 0,
+	Observaciones VARCHAR(500) NULL,
+	ModificadoPor INT UNSIGNED NOT NULL DEFAULT 0,
+	KEY (Serie, Folio),
+	KEY (IdVenta)
+) ENGINE=InnoDB;
+
+-- Comprobante lines (conceptos).
+CREATE TABLE ComprobantesDeta (
+	Id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+	IdComprobante INT UNSIGNED NOT NULL,
+	IdArticulo INT UNSIGNED NOT NULL,
+	Cantidad DECIMAL(18,4) NOT NULL,
+	IVA DECIMAL(18,2) NOT NULL DEFAULT 0,
+	ImporteTotal DECIMAL(18,2) NOT NULL,
+	CveOrigenPrecio VARCHAR(3) NULL,
+	CveTipo VARCHAR(3) NULL,
+	ModificadoPor INT UNSIGNED NOT NULL DEFAULT 0,
+	KEY (IdComprobante)
+) ENGINE=InnoDB;
+
+-- Comprobante IdSustituido is replaced by IdSustituto (0: by one not made yet).
+CREATE TABLE ComprobantesSustituciones (
+	IdSustituto INT UNSIGNED NOT NULL,
+	IdSustituido INT UNSIGNED NOT NULL,
+	Fecha DATETIME NOT NULL,
 	ModificadoPor INT UNSIGNED NOT NULL DEFAULT 0
 ) ENGINE=InnoDB;

@@ -25,3 +25,7 @@ INSERT INTO Regiones (Id, Nombre, IVA) VALUES (1, 'CENTRO', 0.16);
 INSERT INTO Direcciones (Id, Calle, NumeroExterior, Colonia, Municipio, Estado, CodigoPostal, Pais) VALUES
 	(1, 'AV. JUAREZ', '100', 'CENTRO', 'GUADALAJARA', 'JALISCO', '44100', 'MEXICO');
 INSERT INTO Sucursales (Id, Nombre, IdRegion, IdDireccion) VALUES (95, 'SUCURSAL TICKETS', 1, 1);
+
+-- Client 1 (BMCajas.PUBLICO_GENERAL) and policy 1 (Globales.PoliticaFacturacionComisiones: cash, no term).
+INSERT INTO Clientes (Id, Nombre) VALUES (1, 'PUBLICO EN GENERAL');
+INSERT INTO PoliticasCredito (Id, Nombre, IdFormaCredito, IdPlazo) VALUES (1, 'CONTADO', 3, 0);

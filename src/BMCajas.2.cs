@@ -59,7 +59,7 @@ namespace Evlatia.DataLibrary
                         // Any other value is the granting supervisor's id.
                         if (Privilegio == 0)
                         {
-                            throw new ZeionException(Evlatia.DataLibrary.Properties.Resources.PagoNoLocalizado);
+                            throw new ZeionException(Evlatia.DataLibrary.Properties.Resources.corterealizado);
                         }
                     }
                 }
@@ -101,7 +101,7 @@ namespace Evlatia.DataLibrary
                         uint Privilegio = Privilegios.ValidarPermiso(Privilegios.PERMISO_CAJA_MODIFICACIONMETODOSPAGO);
                         if (Privilegio == 0)
                         {
-                            throw new ZeionException(Evlatia.DataLibrary.Properties.Resources.PagoNoLocalizado);
+                            throw new ZeionException(Evlatia.DataLibrary.Properties.Resources.corterealizado);
                         }
                     }
                 }
@@ -142,7 +142,7 @@ namespace Evlatia.DataLibrary
                         uint Privilegio = Privilegios.ValidarPermiso(Privilegios.PERMISO_CAJA_MODIFICACIONMETODOSPAGO);
                         if (Privilegio == 0)
                         {
-                            throw new ZeionException(Evlatia.DataLibrary.Properties.Resources.PagoNoLocalizado);
+                            throw new ZeionException(Evlatia.DataLibrary.Properties.Resources.corterealizado);
                         }
                     }
                 }
@@ -336,7 +336,7 @@ namespace Evlatia.DataLibrary
             // balance of 500 and a payment of 495, only 5 would remain, so the call throws and
             // suggests paying at most 500 - 10 = 490.
             if ((venta.Saldo - pago.Importe) < minimo)
-                throw new ZeionException(Evlatia.DataLibrary.Properties.Resources.ApartadoImporteRecomendadoFinalizar, minimo, (venta.Saldo - minimo));
+                throw new ZeionException(Evlatia.DataLibrary.Properties.Resources.ApartadoImporteRecomendadoFinalizar, (venta.Saldo - minimo), minimo);
             if (venta.Finalizado == Logical.Si)
                 throw new ZeionException(Evlatia.DataLibrary.Properties.Resources.ApartadoFinalizadoNoPago);
 
@@ -389,7 +389,7 @@ namespace Evlatia.DataLibrary
                 idVenta = pago.Id;
 
                 //Aplica el pago
-                pago = DAPagos.Aplicar(idMovimiento, idVenta, idMetodo, importeAplicar, idEmpleado, t.Connection, t.Transaction);
+                pago = DAPagos.Aplicar(idMovimiento, idVenta, idMetodo, importeAplicar, idEmpleado, idSaldo, t.Connection, t.Transaction);
 
                 // The store credit is consumed only when the payment was actually applied. Any
                 // failure throws inside the transaction, so nothing is committed.

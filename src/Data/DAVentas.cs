@@ -68,20 +68,7 @@ namespace Evlatia.DataLibrary.Data
 		public static Venta ObtenerHeaderVenta(uint idVenta, DbConnection conexion = null)
 		{
 			// The header is the same row that ObtenerVenta reads.
-			Command commandToExecute = CommandsHelper.GetCommand("Ventas.ObtenerPorId");
-
-			commandToExecute["P_Id"] = idVenta;
-
-			using (ConnectionWrapper cw = new ConnectionWrapper(Globales.ConnectionString, conexion))
-			{
-				using (DbDataReader reader = SqlHelper.ExecuteReader(cw, commandToExecute))
-				{
-					if (reader.Read())
-						return new Venta(reader);
-				}
-			}
-
-			return null;
+			return ObtenerVenta(idVenta, false, conexion);
 		}
 
 		/// <summary>

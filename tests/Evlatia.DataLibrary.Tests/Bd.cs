@@ -71,5 +71,38 @@ namespace Evlatia.DataLibrary.Tests
 				Insertar("INSERT INTO EmpleadosPermisos (IdEmpleado, CvePermiso) VALUES (@p0, @p1)", id, permiso);
 			return id;
 		}
+
+		/// <summary>
+		/// Una sesión de caja abierta por el empleado en sesión, en una caja nueva (con series) de una sucursal nueva.
+		/// </summary>
+		public static MovimientoCaja Movimiento()
+		{
+			uint idSucursal = Sucursal();
+			Caja(idSucursal);
+			return BMCajas.ObtenerSesion(idSucursal);
+		}
+
+		/// <summary>
+		/// Un cliente nuevo.
+		/// </summary>
+		public static uint Cliente()
+		{
+			return Insertar("INSERT INTO Clientes (Nombre) VALUES ('CLIENTE PRUEBA')");
+		}
+
+		/// <summary>
+		/// Una venta autorizada de hoy, de un cliente nuevo (razón social 1, dirección 1), con una política nueva de la forma
+		/// de crédito dada. Sin meses es de contado: BMCajas.GenerarPagos le da un solo pago; con meses, el enganche
+		/// y una parcialidad por mes. cveTipo "APA" la hace apartado.
+		/// </summary>
+		public static uint Venta(uint idSucursal, decimal importe, uint idFormaCredito = 3, uint meses = 0, decimal enganche = 0, string cveTipo = "FIN")
+		{
+			uint idPlazo = meses == 0 ? 0 : Insertar("INSERT INTO Plazos (CveTipo, Duracion) VALUES ('MES', @p0)", meses);
+			uint idPolitica = Insertar("INSERT INTO PoliticasCredito (Nombre, IdFormaCredito, IdPlazo) VALUES ('POLITICA PRUEBA', @p0, @p1)", idFormaCredito, idPlazo);
+			decimal subtotal = Math.Round(importe / 1.16m, 2);
+			return Insertar("INSERT INTO Ventas (IdCliente, IdRazonSocial, IdDireccion, IdSucursal, IdPolitica, FechaVenta, Subtotal, Impuesto, PorcentajeImpuesto, Importe, Enganche, CveTipo, CveStatus)" +
+				" VALUES (@p0, 1, 1, @p1, @p2, CURDATE(), @p3, @p4, 0.16, @p5, @p6, @p7, 'AUT')",
+				Cliente(), idSucursal, idPolitica, subtotal, importe - subtotal, importe, enganche, cveTipo);
+		}
 	}
 }

@@ -46,9 +46,8 @@ namespace Evlatia.DataLibrary.Tests
 		[Fact]
 		public void Cheques()
 		{
-			uint idVenta = Bd.Insertar("INSERT INTO Pagos (IdVenta, Importe, CveTipo, CveStatus) VALUES (0, 100, 'CON', 'PEN')");
-			Bd.Insertar("UPDATE Pagos SET IdVenta = Id WHERE Id = @p0", idVenta);
-			uint idPago = idVenta;
+			uint idVenta = Bd.Venta(95, 100m);
+			uint idPago = Bd.Insertar("INSERT INTO Pagos (IdVenta, IdMetodoPago, Importe, CveTipo, CveStatus) VALUES (@p0, 1, 100, 'CON', 'PEN')", idVenta);
 			Cheque cheque = new Cheque { IdPago = idPago, IdBanco = 1, Folio = "123", Fecha = new DateTime(2026, 12, 1) };
 
 			Assert.True(BMCajas.GuardarCheque(cheque));

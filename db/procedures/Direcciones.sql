@@ -1,0 +1,8 @@
+DELIMITER ;;
+
+CREATE PROCEDURE Direcciones_ObtenerPorId(IN P_Id INT UNSIGNED)
+BEGIN
+	SELECT * FROM Direcciones WHERE Id = P_Id;
+END;;
+
+DELIMITER ;
