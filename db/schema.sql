@@ -133,6 +133,9 @@ CREATE TABLE Pagos (
 	CveTipo VARCHAR(3) NOT NULL,
 	CveStatus VARCHAR(3) NOT NULL,
 	Observaciones VARCHAR(500) NULL,
+	SerieOriginal VARCHAR(10) NULL,
+	FolioOriginal INT UNSIGNED NULL,
+	CveStatusOriginal VARCHAR(3) NULL,
 	ModificadoPor INT UNSIGNED NOT NULL DEFAULT 0
 ) ENGINE=InnoDB;
 
@@ -372,4 +375,22 @@ CREATE TABLE ComprobantesSustituciones (
 	IdSustituido INT UNSIGNED NOT NULL,
 	Fecha DATETIME NOT NULL,
 	ModificadoPor INT UNSIGNED NOT NULL DEFAULT 0
+) ENGINE=InnoDB;
+
+-- Customers' Ultracrédito credits (cesiones); EstatusWebservice 1 once the sale's invoice was reported to CrediErp.
+CREATE TABLE CreditoRealClientes (
+	Id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+	IdCliente INT UNSIGNED NOT NULL DEFAULT 0,
+	IdVenta INT UNSIGNED NOT NULL DEFAULT 0,
+	IdComprobante INT UNSIGNED NOT NULL DEFAULT 0,
+	Nombre VARCHAR(150) NULL,
+	Solicitud VARCHAR(40) NULL,
+	CveTipo VARCHAR(3) NOT NULL,
+	CveCobrarComision VARCHAR(3) NOT NULL DEFAULT 'N',
+	CveCobrarRecargo VARCHAR(3) NOT NULL DEFAULT 'N',
+	CveStatus VARCHAR(3) NOT NULL,
+	EstatusWebservice INT NOT NULL DEFAULT 0,
+	ModificadoPor INT UNSIGNED NOT NULL DEFAULT 0,
+	KEY (IdVenta),
+	KEY (Solicitud)
 ) ENGINE=InnoDB;

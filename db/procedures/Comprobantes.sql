@@ -61,3 +61,19 @@ BEGIN
 END;;
 
 DELIMITER ;
+
+DELIMITER ;;
+
+-- One comprobante by type, series and folio.
+CREATE PROCEDURE Comprobantes_ObtenerPorFolio(IN P_CveTipo VARCHAR(3), IN P_Serie VARCHAR(10), IN P_Folio INT UNSIGNED)
+BEGIN
+	SELECT * FROM Comprobantes WHERE CveTipo = P_CveTipo AND Serie = P_Serie AND Folio = P_Folio ORDER BY Id LIMIT 1;
+END;;
+
+-- A sale's comprobantes of one type.
+CREATE PROCEDURE Comprobantes_ObtenerPorVenta(IN P_IdVenta INT UNSIGNED, IN P_CveTipo VARCHAR(3))
+BEGIN
+	SELECT * FROM Comprobantes WHERE IdVenta = P_IdVenta AND CveTipo = P_CveTipo ORDER BY Id;
+END;;
+
+DELIMITER ;

@@ -169,3 +169,23 @@ BEGIN
 END;;
 
 DELIMITER ;
+
+DELIMITER ;;
+
+-- A sale's payments with one status (TOD: all).
+CREATE PROCEDURE Pagos_ObtenerPorVentaStatus(IN P_IdVenta INT UNSIGNED, IN P_CveStatus VARCHAR(3))
+BEGIN
+	SELECT * FROM Pagos WHERE IdVenta = P_IdVenta AND (IFNULL(P_CveStatus, 'TOD') = 'TOD' OR CveStatus = P_CveStatus) ORDER BY FechaProgramada, Id;
+END;;
+
+-- Links the payment to its receipt, keeping the parent invoice's series, folio and status as they were then.
+CREATE PROCEDURE Pagos_AsociarComprobante(IN P_IdPago INT UNSIGNED, IN P_IdComprobante INT UNSIGNED, IN P_SerieOriginal VARCHAR(10), IN P_FolioOriginal INT UNSIGNED, IN P_CveStatusOriginal VARCHAR(3))
+BEGIN
+	IF NOT EXISTS (SELECT 1 FROM Pagos WHERE Id = P_IdPago) OR NOT EXISTS (SELECT 1 FROM Comprobantes WHERE Id = P_IdComprobante) THEN
+		SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'El pago o el comprobante no existe.';
+	END IF;
+	UPDATE Pagos SET IdComprobante = P_IdComprobante, SerieOriginal = P_SerieOriginal, FolioOriginal = P_FolioOriginal, CveStatusOriginal = P_CveStatusOriginal
+	WHERE Id = P_IdPago;
+END;;
+
+DELIMITER ;
