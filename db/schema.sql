@@ -136,6 +136,7 @@ CREATE TABLE Pagos (
 	SerieOriginal VARCHAR(10) NULL,
 	FolioOriginal INT UNSIGNED NULL,
 	CveStatusOriginal VARCHAR(3) NULL,
+	IdPagoWeb INT NULL,
 	ModificadoPor INT UNSIGNED NOT NULL DEFAULT 0
 ) ENGINE=InnoDB;
 
@@ -255,6 +256,9 @@ CREATE TABLE Clientes (
 	Id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
 	Nombre VARCHAR(150) NOT NULL,
 	Email VARCHAR(150) NULL,
+	Telefono1 VARCHAR(30) NULL,
+	Telefono2 VARCHAR(30) NULL,
+	Telefono3 VARCHAR(30) NULL,
 	idprospecto INT NULL,
 	ModificadoPor INT UNSIGNED NOT NULL DEFAULT 0
 ) ENGINE=InnoDB;
@@ -350,6 +354,7 @@ CREATE TABLE Comprobantes (
 	Impuesto DECIMAL(18,2) NOT NULL DEFAULT 0,
 	Importe DECIMAL(18,2) NOT NULL DEFAULT 0,
 	Observaciones VARCHAR(500) NULL,
+	CveSatStatus VARCHAR(10) NULL,
 	ModificadoPor INT UNSIGNED NOT NULL DEFAULT 0,
 	KEY (Serie, Folio),
 	KEY (IdVenta)
@@ -394,3 +399,211 @@ CREATE TABLE CreditoRealClientes (
 	KEY (IdVenta),
 	KEY (Solicitud)
 ) ENGINE=InnoDB;
+
+-- Commission invoicing and insurance policies (issue 7).
+
+-- A sale's lines: Importe = Cantidad x PrecioUnitario - Descuento + Impuesto.
+CREATE TABLE VentasDetalle (
+	Id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+	IdVenta INT UNSIGNED NOT NULL,
+	IdArticulo INT UNSIGNED NOT NULL,
+	IdDescuento INT UNSIGNED NOT NULL DEFAULT 0,
+	Cantidad INT UNSIGNED NOT NULL,
+	Cancelados INT UNSIGNED NOT NULL DEFAULT 0,
+	PrecioUnitario DECIMAL(18,2) NOT NULL,
+	PrecioPolitica DECIMAL(18,2) NOT NULL DEFAULT 0,
+	Descuento DECIMAL(18,2) NOT NULL DEFAULT 0,
+	Impuesto DECIMAL(18,2) NOT NULL DEFAULT 0,
+	Importe DECIMAL(18,2) NOT NULL,
+	CveOrigenPrecio VARCHAR(3) NOT NULL,
+	CveTipo VARCHAR(3) NOT NULL,
+	CveTipoEngrega VARCHAR(3) NOT NULL,
+	CveStatus VARCHAR(3) NOT NULL,
+	ModificadoPor INT UNSIGNED NOT NULL DEFAULT 0,
+	KEY (IdVenta)
+) ENGINE=InnoDB;
+
+-- The authorizations a sale waits for, each with the reason Ventas_Procesar found.
+CREATE TABLE Autorizaciones (
+	Id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+	IdVenta INT UNSIGNED NOT NULL,
+	Descripcion VARCHAR(200) NOT NULL,
+	Fecha DATETIME NOT NULL,
+	ModificadoPor INT UNSIGNED NOT NULL DEFAULT 0,
+	KEY (IdVenta)
+) ENGINE=InnoDB;
+
+-- Commission payments (Pagos of type COM) billed by an invoice.
+CREATE TABLE ComprobantesPagoComisiones (
+	IdComprobante INT UNSIGNED NOT NULL,
+	IdPago INT UNSIGNED NOT NULL,
+	Fecha DATETIME NOT NULL,
+	ModificadoPor INT UNSIGNED NOT NULL DEFAULT 0,
+	PRIMARY KEY (IdComprobante, IdPago),
+	KEY (IdPago)
+) ENGINE=InnoDB;
+
+-- Credit-life insurance policies: the sale, its invoice, the beneficiary and the coverage dates; CveStatus CAN when cancelled.
+CREATE TABLE PolizasSeguro (
+	Id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+	IdVenta INT UNSIGNED NOT NULL,
+	IdFactura INT UNSIGNED NOT NULL,
+	Nombre VARCHAR(60) NULL,
+	SegundoNombre VARCHAR(60) NULL,
+	Paterno VARCHAR(60) NULL,
+	Materno VARCHAR(60) NULL,
+	FechaInicial DATETIME NOT NULL,
+	FechaFinal DATETIME NOT NULL,
+	CveStatus VARCHAR(3) NOT NULL,
+	ModificadoPor INT UNSIGNED NOT NULL DEFAULT 0,
+	KEY (IdVenta)
+) ENGINE=InnoDB;
+
+-- Ultracrédito payments, credit-provider instalments and counter-receipts (issue 6). Pagos.IdPagoWeb is the id that
+-- CrediErp gave a payment reported to it.
+
+-- Instalments of a customer credit as the credit provider sends them (Referencia within the credit's Solicitud):
+-- CveTipo SEC for sequence records, CveStatus PRO (scheduled), ENV (sent, no longer changed) or CAN.
+CREATE TABLE PagosUltraCreditos (
+	Id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+	IdCreditoCliente INT UNSIGNED NOT NULL,
+	Referencia VARCHAR(40) NOT NULL,
+	FechaVencimiento DATETIME NULL,
+	Parcialidad DECIMAL(18,2) NOT NULL DEFAULT 0,
+	CveTipo VARCHAR(3) NULL,
+	CveStatus VARCHAR(3) NOT NULL,
+	Observaciones VARCHAR(500) NULL,
+	ModificadoPor INT UNSIGNED NOT NULL DEFAULT 0,
+	UNIQUE KEY (IdCreditoCliente, Referencia)
+) ENGINE=InnoDB;
+
+-- The collection payments linked to an instalment; a payment is linked to one instalment at most.
+CREATE TABLE PagosUltraCreditosPagos (
+	IdPago INT UNSIGNED NOT NULL PRIMARY KEY,
+	IdPagoCredito INT UNSIGNED NOT NULL,
+	ModificadoPor INT UNSIGNED NOT NULL DEFAULT 0,
+	KEY (IdPagoCredito)
+) ENGINE=InnoDB;
+
+-- Counter-receipts (CveTipo ULT) of the payments that the credit provider owes; CveStatus NUE, CAN once cancelled.
+CREATE TABLE Contrarecibos (
+	Id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+	Fecha DATETIME NOT NULL,
+	FechaPago DATETIME NULL,
+	Importe DECIMAL(18,2) NOT NULL,
+	CveTipo VARCHAR(3) NOT NULL,
+	CveStatus VARCHAR(3) NOT NULL,
+	ModificadoPor INT UNSIGNED NOT NULL DEFAULT 0
+) ENGINE=InnoDB;
+
+CREATE TABLE ContrarecibosPagos (
+	IdContrarecibo INT UNSIGNED NOT NULL,
+	IdPago INT UNSIGNED NOT NULL,
+	ModificadoPor INT UNSIGNED NOT NULL DEFAULT 0,
+	PRIMARY KEY (IdContrarecibo, IdPago),
+	KEY (IdPago)
+) ENGINE=InnoDB;
+
+-- The second-credit order of a credit request, recomputed from its account statement after each payment by amount:
+-- the instalments' total, what is collected, what is overdue, and the amount approved (Importe).
+CREATE TABLE OrdenesNuevoCredito (
+	Id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+	Solicitud VARCHAR(40) NOT NULL UNIQUE,
+	IdCreditoCliente INT UNSIGNED NOT NULL,
+	IdCliente INT UNSIGNED NOT NULL,
+	IdVenta INT UNSIGNED NOT NULL,
+	ImporteCredito DECIMAL(18,2) NOT NULL,
+	ImportePagado DECIMAL(18,2) NOT NULL,
+	ImporteVencido DECIMAL(18,2) NOT NULL,
+	Importe DECIMAL(18,2) NOT NULL,
+	Fecha DATETIME NOT NULL,
+	KEY (IdCliente)
+) ENGINE=InnoDB;
+
+-- Instalments with what is read from their credit (sale, request) and its invoice, and the date of their last linked payment.
+CREATE VIEW PagosCreditosVista AS
+	SELECT pc.*, cr.IdVenta, cr.IdComprobante, cr.Solicitud AS ReferenciaCredito, f.Serie, f.Folio,
+		(SELECT MAX(p.FechaPago) FROM PagosUltraCreditosPagos l JOIN Pagos p ON p.Id = l.IdPago WHERE l.IdPagoCredito = pc.Id) AS FechaPago
+	FROM PagosUltraCreditos pc JOIN CreditoRealClientes cr ON cr.Id = pc.IdCreditoCliente LEFT JOIN Comprobantes f ON f.Id = cr.IdComprobante;
+
+-- Comprobantes: receivers, stamps, emission data (issue 5).
+
+-- SAT tax regimes (régimen fiscal), by their SAT key.
+CREATE TABLE RegimenesFiscales (
+	Id INT UNSIGNED PRIMARY KEY,
+	Descripcion VARCHAR(150) NOT NULL
+) ENGINE=InnoDB;
+
+-- Generic RFCs (general public, foreigners): a comprobante with one never reuses a razón social found by RFC.
+CREATE TABLE RFCsGenericos (
+	RFC VARCHAR(13) PRIMARY KEY
+) ENGINE=InnoDB;
+
+-- Razones sociales (the receiver's fiscal name, RFC and tax regime); 1 is the general public.
+CREATE TABLE RazonesSociales (
+	Id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+	RFC VARCHAR(13) NOT NULL,
+	Nombre VARCHAR(250) NOT NULL,
+	RegimenFiscal INT UNSIGNED NOT NULL DEFAULT 0,
+	ModificadoPor INT UNSIGNED NOT NULL DEFAULT 0,
+	KEY (RFC)
+) ENGINE=InnoDB;
+
+-- The places of a razón social (Lugar): its addresses, each with a description.
+CREATE TABLE RazonesSocialesDirecciones (
+	IdRazonSocial INT UNSIGNED NOT NULL,
+	IdDireccion INT UNSIGNED NOT NULL,
+	Descripcion VARCHAR(150) NULL,
+	PRIMARY KEY (IdRazonSocial, IdDireccion)
+) ENGINE=InnoDB;
+
+-- The razones sociales a client invoices with.
+CREATE TABLE ClientesRazonesSociales (
+	IdCliente INT UNSIGNED NOT NULL,
+	IdRazonSocial INT UNSIGNED NOT NULL,
+	PRIMARY KEY (IdCliente, IdRazonSocial)
+) ENGINE=InnoDB;
+
+-- The stamp (timbre fiscal) of an issued comprobante: UUID, stamp date, XML and PDF file names; CveStatus ACT, CAN
+-- once the stamp is cancelled.
+CREATE TABLE Timbres (
+	IdComprobante INT UNSIGNED PRIMARY KEY,
+	UUID VARCHAR(40) NOT NULL,
+	Fecha DATETIME NOT NULL,
+	CveStatus VARCHAR(3) NOT NULL DEFAULT 'ACT',
+	XML VARCHAR(500) NULL,
+	PDF VARCHAR(500) NULL,
+	ModificadoPor INT UNSIGNED NOT NULL DEFAULT 0,
+	UNIQUE KEY (UUID)
+) ENGINE=InnoDB;
+
+-- What a comprobante was issued with (Comprobantes.EmisionInfo): e-mails, payment data, CFDI use, caja.
+CREATE TABLE ComprobantesEmision (
+	IdComprobante INT UNSIGNED PRIMARY KEY,
+	Emails VARCHAR(500) NULL,
+	CuentaPago VARCHAR(50) NULL,
+	FormaPago VARCHAR(100) NULL,
+	FormaPagoEnum INT NOT NULL DEFAULT 0,
+	MetodoPago VARCHAR(10) NULL,
+	MetodoPagoNombre VARCHAR(100) NULL,
+	CondicionesPago VARCHAR(200) NULL,
+	NumeroParcialidades INT UNSIGNED NOT NULL DEFAULT 0,
+	UsoCFDI INT NOT NULL DEFAULT 0,
+	NombreUsoCFDI VARCHAR(100) NULL,
+	IdCaja INT NOT NULL DEFAULT 0
+) ENGINE=InnoDB;
+
+-- The payments a payment CFDI (CFDIPagosv3) covers.
+CREATE TABLE ComprobantesPagos (
+	IdComprobante INT UNSIGNED NOT NULL,
+	IdPago INT UNSIGNED NOT NULL,
+	PRIMARY KEY (IdComprobante, IdPago)
+) ENGINE=InnoDB;
+
+-- A comprobante as the reads return it: with its receiver's RFC and name (RazonSocial), its emission data and the
+-- file names of its stamp.
+CREATE VIEW ComprobantesVista AS
+	SELECT c.*, r.RFC, r.Nombre AS RazonSocial, e.Emails, e.CuentaPago, e.FormaPago, e.FormaPagoEnum, e.MetodoPago, e.MetodoPagoNombre,
+		e.CondicionesPago, e.NumeroParcialidades, e.UsoCFDI, e.NombreUsoCFDI, e.IdCaja, t.XML AS NombreXML, t.PDF AS NombrePDF
+	FROM Comprobantes c LEFT JOIN RazonesSociales r ON r.Id = c.IdRazonSocial LEFT JOIN ComprobantesEmision e ON e.IdComprobante = c.Id
+		LEFT JOIN Timbres t ON t.IdComprobante = c.Id;

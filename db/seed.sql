@@ -29,3 +29,8 @@ INSERT INTO Sucursales (Id, Nombre, IdRegion, IdDireccion) VALUES (95, 'SUCURSAL
 -- Client 1 (BMCajas.PUBLICO_GENERAL) and policy 1 (Globales.PoliticaFacturacionComisiones: cash, no term).
 INSERT INTO Clientes (Id, Nombre) VALUES (1, 'PUBLICO EN GENERAL');
 INSERT INTO PoliticasCredito (Id, Nombre, IdFormaCredito, IdPlazo) VALUES (1, 'CONTADO', 3, 0);
+
+-- Razón social 1 (the general public, on the comprobantes of sales without fiscal data) and the generic RFCs.
+INSERT INTO RegimenesFiscales (Id, Descripcion) VALUES (616, 'SIN OBLIGACIONES FISCALES');
+INSERT INTO RFCsGenericos (RFC) VALUES ('XAXX010101000'), ('XEXX010101000');
+INSERT INTO RazonesSociales (Id, RFC, Nombre, RegimenFiscal) VALUES (1, 'XAXX010101000', 'PUBLICO EN GENERAL', 616);

@@ -211,9 +211,9 @@ namespace Evlatia.DataLibrary
                         comprobanteParcialidad.Conceptos = conceptos;
                     }
 
-                    // Only partial-payment receipts are linked back to the instalment. They carry
+                    // Only outgoing receipts are linked back to the instalment. They carry
                     // the serie, folio and status of the original sale receipt.
-                    if (comprobanteParcialidad.Tipo == TipoComprobante.PagoParcial)
+                    if (comprobanteParcialidad.Tipo == TipoComprobante.Egreso)
                     {
                         DAPagos.AsociarComprobanteParcialidad(pago.Id, idComprobante, comprobante.Serie,
                             comprobante.Folio, comprobante.Status, conn, trans);

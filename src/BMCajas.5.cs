@@ -367,7 +367,7 @@ namespace Evlatia.DataLibrary
                         pagosAux = pagoCredito.Pagos;
                         // Links newly matched payments to existing credit payments that were not
                         // sent. Payments that were already linked are passed again.
-                        if (pagosAux != null && pagoCredito.Status != StatusPagoCredito.Enviado)
+                        if (pagosAux != null && pagoCredito.Anterior.Status != StatusPagoCredito.Enviado)
                         {
                             idPagoCredito = pagoCredito.Id;
                             foreach (Pago pago in pagosAux)

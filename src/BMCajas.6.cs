@@ -59,7 +59,7 @@ namespace Evlatia.DataLibrary
                             Comprobantes cns = DAComprobantes.Obtener(TipoComprobante.Factura, 0,
                                 s.IdOrigen, 0, 0, "0", 0, DateTime.MinValue, DateTime.MinValue, OrigenComprobante.Venta, 0, 0, 0);
                             // Only the first invoice found is linked.
-                            Comprobante nc = (cns != null ? cns[0] : null);
+                            Comprobante nc = (cns != null && cns.Count > 0 ? cns[0] : null);
                             if (nc != null)
                                 DAComprobantes.AsociarPorSustitucion(regular.Id, nc.Id, BMPersonal.ObtenerIdEmpleadoEnSesion());
                         }

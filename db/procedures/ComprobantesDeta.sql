@@ -29,3 +29,30 @@ BEGIN
 END;;
 
 DELIMITER ;
+DELIMITER ;;
+
+CREATE PROCEDURE ComprobantesDeta_ObtenerPorArticulo(IN P_IdComprobante INT UNSIGNED, IN P_IdArticulo INT UNSIGNED)
+BEGIN
+	SELECT * FROM ComprobantesDeta WHERE IdComprobante = P_IdComprobante AND IdArticulo = P_IdArticulo ORDER BY Id LIMIT 1;
+END;;
+
+-- The Eliminar procedures return the rows deleted in P_RowCount.
+CREATE PROCEDURE ComprobantesDeta_EliminarPorId(IN P_Id INT UNSIGNED, INOUT P_RowCount INT)
+BEGIN
+	DELETE FROM ComprobantesDeta WHERE Id = P_Id;
+	SET P_RowCount = ROW_COUNT();
+END;;
+
+CREATE PROCEDURE ComprobantesDeta_EliminarPorArticulo(IN P_IdComprobante INT UNSIGNED, IN P_IdArticulo INT UNSIGNED, INOUT P_RowCount INT)
+BEGIN
+	DELETE FROM ComprobantesDeta WHERE IdComprobante = P_IdComprobante AND IdArticulo = P_IdArticulo;
+	SET P_RowCount = ROW_COUNT();
+END;;
+
+CREATE PROCEDURE ComprobantesDeta_EliminarPorComprobante(IN P_IdComprobante INT UNSIGNED, INOUT P_RowCount INT)
+BEGIN
+	DELETE FROM ComprobantesDeta WHERE IdComprobante = P_IdComprobante;
+	SET P_RowCount = ROW_COUNT();
+END;;
+
+DELIMITER ;

@@ -189,3 +189,103 @@ BEGIN
 END;;
 
 DELIMITER ;
+
+DELIMITER ;;
+
+-- Commissions are the payments of type COM (TipoPago.PagoComision, as BMCajas.GenerarPagoUltracredito creates them)
+-- collected at the till (APL). One is invoiced while a live (not cancelled) invoice bills it (ComprobantesPagoComisiones).
+
+-- The id of the live invoice that bills the commission payment, or 0.
+CREATE PROCEDURE Pagos_ComisionFacturada(IN P_IdPago INT UNSIGNED)
+BEGIN
+	SELECT IFNULL(MAX(cp.IdComprobante), 0) FROM ComprobantesPagoComisiones cp JOIN Comprobantes f ON f.Id = cp.IdComprobante
+	WHERE cp.IdPago = P_IdPago AND f.CveStatus <> 'CAN';
+END;;
+
+-- The commissions collected in a branch's cash movements that no live invoice bills yet.
+CREATE PROCEDURE Pagos_ObtenerComisionesSinFacturar(IN P_IdSucursal INT UNSIGNED)
+BEGIN
+	SELECT p.* FROM Pagos p JOIN MovimientosCaja m ON m.Id = p.IdMovimiento
+	WHERE m.IdSucursal = P_IdSucursal AND p.CveTipo = 'COM' AND p.CveStatus = 'APL' AND NOT EXISTS (SELECT 1 FROM ComprobantesPagoComisiones cp
+		JOIN Comprobantes f ON f.Id = cp.IdComprobante WHERE cp.IdPago = p.Id AND f.CveStatus <> 'CAN')
+	ORDER BY p.FechaPago, p.Id;
+END;;
+
+-- The commission payments an invoice bills.
+CREATE PROCEDURE Pagos_ObtenerComisionesPorComprobante(IN P_IdComprobante INT UNSIGNED)
+BEGIN
+	SELECT p.* FROM ComprobantesPagoComisiones cp JOIN Pagos p ON p.Id = cp.IdPago WHERE cp.IdComprobante = P_IdComprobante ORDER BY p.Id;
+END;;
+
+DELIMITER ;
+
+DELIMITER ;;
+
+-- Comprobantes (issue 5): the (first) payment tied to a comprobante.
+CREATE PROCEDURE Pagos_ObtenerPorComprobante(IN P_IdComprobante INT UNSIGNED)
+BEGIN
+	SELECT * FROM Pagos WHERE IdComprobante = P_IdComprobante ORDER BY Id LIMIT 1;
+END;;
+
+-- Changes the method (and the credit balance, 0: none) of a payment that is not cancelled; fails when the payment or
+-- the method does not exist.
+CREATE PROCEDURE Pagos_Actualizar(IN P_ID INT UNSIGNED, IN P_IdMetodoPago INT UNSIGNED, IN P_IdUsuario INT UNSIGNED, IN P_IdSaldoAFavor INT UNSIGNED)
+BEGIN
+	IF NOT EXISTS (SELECT 1 FROM Pagos WHERE Id = P_ID AND CveStatus <> 'CAN') OR NOT EXISTS (SELECT 1 FROM MetodosPago WHERE Id = P_IdMetodoPago) THEN
+		SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'El pago o el método de pago no existe.';
+	END IF;
+	UPDATE Pagos SET IdMetodoPago = P_IdMetodoPago, IdSaldoAFavor = IFNULL(P_IdSaldoAFavor, 0), ModificadoPor = P_IdUsuario WHERE Id = P_ID;
+END;;
+
+DELIMITER ;
+
+DELIMITER ;;
+
+-- Ultracrédito payments and counter-receipts (issue 6).
+
+-- The collection payments linked to a credit instalment.
+CREATE PROCEDURE Pagos_ObtenerPorPagoUltracredito(IN P_IdPagoCredito INT UNSIGNED)
+BEGIN
+	SELECT p.* FROM PagosUltraCreditosPagos l JOIN Pagos p ON p.Id = l.IdPago WHERE l.IdPagoCredito = P_IdPagoCredito ORDER BY p.FechaProgramada, p.Id;
+END;;
+
+-- A settlement in kind (dación en pago) is applied in the cash movement like any payment (Pagos_Pagar).
+CREATE PROCEDURE Pagos_PagarDacion(IN P_IdMovimientoCaja INT UNSIGNED, IN P_IdPago INT UNSIGNED, IN P_IdMetodoPago INT UNSIGNED, IN P_Importe DECIMAL(18,2), IN P_Usuario INT UNSIGNED, IN P_IdSaldo INT UNSIGNED)
+BEGIN
+	CALL Pagos_Pagar(P_IdMovimientoCaja, P_IdPago, P_IdMetodoPago, P_Importe, P_Usuario, P_IdSaldo);
+END;;
+
+-- Stores the id that CrediErp gave the payment reported to it.
+CREATE PROCEDURE Pagos_Actualizaridpagoweb(IN P_IdPago INT UNSIGNED, IN P_Idpagoweb INT)
+BEGIN
+	UPDATE Pagos SET IdPagoWeb = P_Idpagoweb WHERE Id = P_IdPago;
+END;;
+
+-- The id of the live (not cancelled) counter-receipt that holds the payment, or 0.
+CREATE PROCEDURE Pagos_PagoEnContrarecibo(IN P_IdPago INT UNSIGNED)
+BEGIN
+	SELECT IFNULL(MAX(c.Id), 0) FROM ContrarecibosPagos cp JOIN Contrarecibos c ON c.Id = cp.IdContrarecibo WHERE cp.IdPago = P_IdPago AND c.CveStatus <> 'CAN';
+END;;
+
+-- The Ultracrédito payments that the credit provider owes (collected, APL, with a credit method: MetodosPago.CveCredito
+-- S) collected on the day of P_Fecha (NULL: any day) that no live counter-receipt holds yet.
+CREATE PROCEDURE Pagos_ObtenerParaContrareciboUltrahogar(IN P_Fecha DATETIME)
+BEGIN
+	SELECT p.* FROM Pagos p JOIN MetodosPago m ON m.Id = p.IdMetodoPago
+	WHERE m.CveCredito = 'S' AND p.CveStatus = 'APL' AND (P_Fecha IS NULL OR DATE(p.FechaPago) = DATE(P_Fecha))
+		AND NOT EXISTS (SELECT 1 FROM ContrarecibosPagos cp JOIN Contrarecibos c ON c.Id = cp.IdContrarecibo WHERE cp.IdPago = p.Id AND c.CveStatus <> 'CAN')
+	ORDER BY p.FechaPago, p.Id;
+END;;
+
+CREATE PROCEDURE Pagos_ObtenerUltracreditosSinContrarecibo()
+BEGIN
+	CALL Pagos_ObtenerParaContrareciboUltrahogar(NULL);
+END;;
+
+-- The payments in a counter-receipt.
+CREATE PROCEDURE Pagos_ObtenerPagosPorContrarecibo(IN P_IdContrarecibo INT UNSIGNED)
+BEGIN
+	SELECT p.* FROM ContrarecibosPagos cp JOIN Pagos p ON p.Id = cp.IdPago WHERE cp.IdContrarecibo = P_IdContrarecibo ORDER BY p.Id;
+END;;
+
+DELIMITER ;

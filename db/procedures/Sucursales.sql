@@ -6,3 +6,11 @@ BEGIN
 END;;
 
 DELIMITER ;
+DELIMITER ;;
+
+CREATE PROCEDURE Sucursales_ObtenerPorVenta(IN P_IdVenta INT UNSIGNED)
+BEGIN
+	SELECT s.* FROM Ventas v JOIN Sucursales s ON s.Id = v.IdSucursal WHERE v.Id = P_IdVenta;
+END;;
+
+DELIMITER ;

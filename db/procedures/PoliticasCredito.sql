@@ -1,0 +1,8 @@
+DELIMITER ;;
+
+CREATE PROCEDURE PoliticasCredito_ObtenerPorId(IN P_Id INT UNSIGNED)
+BEGIN
+	SELECT * FROM PoliticasCredito WHERE Id = P_Id;
+END;;
+
+DELIMITER ;
