@@ -12,11 +12,6 @@ namespace Evlatia.DataLibrary.Tests
 	/// </summary>
 	public class ComisionesTests : ConSesion
 	{
-		private static string Error(Action accion)
-		{
-			return Assert.Throws<ZeionException>(accion).Message;
-		}
-
 		/// <summary>
 		/// Una comisión cobrada en el movimiento (pago COM aplicado, como los crea GenerarPagoUltracredito).
 		/// </summary>

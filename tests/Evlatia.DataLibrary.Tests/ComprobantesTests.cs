@@ -14,11 +14,6 @@ namespace Evlatia.DataLibrary.Tests
 	/// </summary>
 	public class ComprobantesTests : ConSesion
 	{
-		private static string Error(Action accion)
-		{
-			return Assert.Throws<ZeionException>(accion).Message;
-		}
-
 		private static string Rfc()
 		{
 			return "R" + Guid.NewGuid().ToString("N").Substring(0, 11).ToUpper();

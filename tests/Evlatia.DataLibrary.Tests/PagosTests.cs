@@ -11,11 +11,6 @@ namespace Evlatia.DataLibrary.Tests
 	/// </summary>
 	public class PagosTests : ConSesion
 	{
-		private static string Error(Action accion)
-		{
-			return Assert.Throws<ZeionException>(accion).Message;
-		}
-
 		private static uint IdMovimiento(uint idPago)
 		{
 			return Convert.ToUInt32(Bd.Valor("SELECT IdMovimiento FROM Pagos WHERE Id = @p0", idPago));

@@ -1,5 +1,7 @@
+using System;
 using Evlatia.DataLibrary.Seguridad;
 using Xunit;
+using Zeion.Exceptions;
 
 // The session is process-wide, so the tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -14,6 +16,14 @@ namespace Evlatia.DataLibrary.Tests
 		protected ConSesion()
 		{
 			Sesion.IdEmpleado = 1;
+		}
+
+		/// <summary>
+		/// Mensaje de la ZeionException que lanza la acción.
+		/// </summary>
+		protected static string Error(Action accion)
+		{
+			return Assert.Throws<ZeionException>(accion).Message;
 		}
 	}
 }

@@ -14,11 +14,6 @@ namespace Evlatia.DataLibrary.Tests
 	/// </summary>
 	public class UltracreditoTests : ConSesion
 	{
-		private static string Error(Action accion)
-		{
-			return Assert.Throws<ZeionException>(accion).Message;
-		}
-
 		private static string Solicitud()
 		{
 			return "SOL" + Guid.NewGuid().ToString("N").Substring(0, 12);
