@@ -607,3 +607,9 @@ CREATE VIEW ComprobantesVista AS
 		e.CondicionesPago, e.NumeroParcialidades, e.UsoCFDI, e.NombreUsoCFDI, e.IdCaja, t.XML AS NombreXML, t.PDF AS NombrePDF
 	FROM Comprobantes c LEFT JOIN RazonesSociales r ON r.Id = c.IdRazonSocial LEFT JOIN ComprobantesEmision e ON e.IdComprobante = c.Id
 		LEFT JOIN Timbres t ON t.IdComprobante = c.Id;
+
+-- Articles; the seed holds the two that Globales names.
+CREATE TABLE Articulos (
+	Id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
+	Nombre VARCHAR(150) NOT NULL
+) ENGINE=InnoDB;

@@ -34,3 +34,6 @@ INSERT INTO PoliticasCredito (Id, Nombre, IdFormaCredito, IdPlazo) VALUES (1, 'C
 INSERT INTO RegimenesFiscales (Id, Descripcion) VALUES (616, 'SIN OBLIGACIONES FISCALES');
 INSERT INTO RFCsGenericos (RFC) VALUES ('XAXX010101000'), ('XEXX010101000');
 INSERT INTO RazonesSociales (Id, RFC, Nombre, RegimenFiscal) VALUES (1, 'XAXX010101000', 'PUBLICO EN GENERAL', 616);
+
+-- Articles of Globales: 1 Ultracrédito surcharge / monthly payment, 2 third-party commissions.
+INSERT INTO Articulos (Id, Nombre) VALUES (1, 'CARGO ADICIONAL ULTRACREDITO'), (2, 'COBRO DE COMISIONES POR CUENTA DE TERCEROS');
