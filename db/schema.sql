@@ -463,7 +463,7 @@ CREATE TABLE PolizasSeguro (
 -- CrediErp gave a payment reported to it.
 
 -- Instalments of a customer credit as the credit provider sends them (Referencia within the credit's Solicitud):
--- CveTipo SEC for sequence records, CveStatus PRO (scheduled), ENV (sent, no longer changed) or CAN.
+-- CveTipo PAR for ordinary instalments, SEC for sequence records, CveStatus PRO (scheduled), ENV (sent, no longer changed) or CAN.
 CREATE TABLE PagosUltraCreditos (
 	Id INT UNSIGNED AUTO_INCREMENT PRIMARY KEY,
 	IdCreditoCliente INT UNSIGNED NOT NULL,

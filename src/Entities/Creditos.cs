@@ -65,12 +65,37 @@ namespace Evlatia.Entities
 		public Pagos Pagos { get; set; }
 	}
 
-	/// <summary>Orden de nuevo crédito; el código sólo usa su existencia (no lee columnas).</summary>
+	/// <summary>Orden de nuevo crédito (segundo crédito) de una solicitud.</summary>
 	public class Ordennuevocredito
 	{
+		public uint Id { get; set; }
+		public string Solicitud { get; set; }
+		public uint IdCreditoCliente { get; set; }
+		public uint IdCliente { get; set; }
+		public uint IdVenta { get; set; }
+		public decimal ImporteCredito { get; set; }
+		public decimal ImportePagado { get; set; }
+		public decimal ImporteVencido { get; set; }
+		/// <summary>Importe aprobado para el nuevo crédito.</summary>
+		public decimal Importe { get; set; }
+		public DateTime Fecha { get; set; }
+
 		public Ordennuevocredito() { }
 		public Ordennuevocredito(DbDataReader reader) { Extract(reader); }
-		public void Extract(DbDataReader reader) { }
+
+		public void Extract(DbDataReader reader)
+		{
+			Id = Lector.UInt(reader, "Id");
+			Solicitud = Lector.Texto(reader, "Solicitud");
+			IdCreditoCliente = Lector.UInt(reader, "IdCreditoCliente");
+			IdCliente = Lector.UInt(reader, "IdCliente");
+			IdVenta = Lector.UInt(reader, "IdVenta");
+			ImporteCredito = Lector.Decimal(reader, "ImporteCredito");
+			ImportePagado = Lector.Decimal(reader, "ImportePagado");
+			ImporteVencido = Lector.Decimal(reader, "ImporteVencido");
+			Importe = Lector.Decimal(reader, "Importe");
+			Fecha = Lector.Fecha(reader, "Fecha");
+		}
 	}
 
 	/// <summary>Cesión de crédito de un cliente.</summary>

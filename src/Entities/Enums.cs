@@ -128,6 +128,7 @@ namespace Evlatia.Entities
 	/// <summary>Tipo de parcialidad de crédito.</summary>
 	public enum TipoPagoCredito
 	{
+		[Clave("PAR")] Parcialidad,
 		[Clave("SEC")] Secuencia
 	}
 

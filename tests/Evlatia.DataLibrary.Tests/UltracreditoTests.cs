@@ -127,9 +127,9 @@ namespace Evlatia.DataLibrary.Tests
 			Assert.Equal(new[] { segundo, pagos[2].Id }, BMCajas.ObtenerCreditosPorVenta(idVenta).Single(c => c.Id == idParcialidad).Pagos.Select(p => p.Id));
 
 			// J14: the collected 700 of the account (nothing overdue) is offered as a second credit, by request and by client.
-			Assert.NotNull(BMCajas.Obtenerordennuevocredito(solicitud));
-			Assert.Equal(700m, Convert.ToDecimal(Bd.Valor("SELECT Importe FROM OrdenesNuevoCredito WHERE Solicitud = @p0", solicitud)));
-			Assert.NotNull(BMCajas.Obtenerordennuevocreditoporcliente(Convert.ToUInt32(Bd.Valor("SELECT IdCliente FROM Ventas WHERE Id = @p0", idVenta))));
+			uint idCliente = Convert.ToUInt32(Bd.Valor("SELECT IdCliente FROM Ventas WHERE Id = @p0", idVenta));
+			foreach (Ordennuevocredito orden in new[] { BMCajas.Obtenerordennuevocredito(solicitud), BMCajas.Obtenerordennuevocreditoporcliente(idCliente) })
+				Assert.Equal((solicitud, idCliente, 700m), (orden.Solicitud, orden.IdCliente, orden.Importe));
 			Assert.Null(BMCajas.Obtenerordennuevocredito(Solicitud()));
 			string telefono = "33" + DateTime.Now.Ticks % 100000000;
 			Assert.True(BMCajas.mandarsms(telefono, 700m));
@@ -173,10 +173,10 @@ namespace Evlatia.DataLibrary.Tests
 			uint idVenta = Bd.Venta(95, 3000m, 18);
 			uint idFactura = Comprobante(idVenta, "FAC", "ACE", "SIS");
 			string solicitud = Solicitud();
-			PagoCredito Registro(string referencia) => new PagoCredito { ReferenciaCredito = solicitud, Referencia = referencia, Serie = "V" + idVenta,
-				Folio = 1, FechaVencimiento = DateTime.Today.AddMonths(1), Parcialidad = 1000m };
+			PagoCredito Registro(string referencia, TipoPagoCredito tipo = TipoPagoCredito.Parcialidad) => new PagoCredito { ReferenciaCredito = solicitud,
+				Referencia = referencia, Serie = "V" + idVenta, Folio = 1, FechaVencimiento = DateTime.Today.AddMonths(1), Parcialidad = 1000m, TipoCredito = tipo };
 
-			Assert.Throws<ArgumentException>(() => BMCajas.ValidarPagosCreditos(new PagosCreditos { Registro("1"), Registro("1") }));
+			Assert.Throws<ArgumentException>(() => BMCajas.ValidarPagosCreditos(new PagosCreditos { Registro("1", TipoPagoCredito.Secuencia), Registro("1", TipoPagoCredito.Secuencia) }));
 			InfoPagoCredito info = BMCajas.ValidarPagosCreditos(new PagosCreditos { Registro("1"), Registro("2") });
 
 			PagoCredito credito = BMCajas.ObtenerCredito(info.Creditos[0].Id);
@@ -200,6 +200,32 @@ namespace Evlatia.DataLibrary.Tests
 			Assert.Equal((cesion.Id, info.Creditos[1].Id), (aplicar.IdCreditoCliente, aplicar.Id));
 			aplicar.IdComprobante = Comprobante(idVenta, "FAC", "CAN", "SIS");
 			Assert.Equal("El comprobante está cancelado no se puede utilizar.", Error(() => BMCajas.AplicacionPagosCreditos(new PagosCreditos { aplicar })));
+		}
+
+		[Fact]
+		public void ValidarPagosCreditosDeDosCreditosLigaElPagoDeContado()
+		{
+			// The ordinary instalments of two credits both number from 1; a finished cash payment of the sale with the due date and
+			// amount of an instalment is linked to it.
+			uint ventaA = Bd.Venta(95, 4000m, 18), ventaB = Bd.Venta(95, 2000m, 18);
+			Comprobante(ventaA, "FAC", "ACE", "SIS");
+			Comprobante(ventaB, "FAC", "ACE", "SIS");
+			uint contado = Pago(ventaA, "CON", 1000m, 2, "FIN", 1);
+			string solicitudA = Solicitud(), solicitudB = Solicitud();
+			PagosCreditos lote = new PagosCreditos();
+			foreach ((string solicitud, uint idVenta, int parcialidades) in new[] { (solicitudA, ventaA, 4), (solicitudB, ventaB, 2) })
+				for (int i = 1; i <= parcialidades; i++)
+					lote.Add(new PagoCredito { ReferenciaCredito = solicitud, Referencia = i.ToString(), Serie = "V" + idVenta, Folio = 1,
+						FechaVencimiento = DateTime.Today.AddMonths(i), Parcialidad = 1000m });
+
+			BMCajas.ValidarPagosCreditos(lote);
+
+			PagosCreditos creditosA = BMCajas.ObtenerCreditosPorVenta(ventaA);
+			Assert.Equal(new[] { "1", "2", "3", "4" }, creditosA.Select(c => c.Referencia));
+			Assert.Equal(new[] { "1", "2" }, BMCajas.ObtenerCreditosPorVenta(ventaB).Select(c => c.Referencia));
+			Assert.Equal(contado, Assert.Single(creditosA[1].Pagos).Id);
+			Assert.All(creditosA.Where(c => c.Referencia != "2"), c => Assert.Empty(c.Pagos));
+			Assert.Equal("PAR", Bd.Valor("SELECT CveTipo FROM PagosUltraCreditos WHERE Id = @p0", creditosA[0].Id));
 		}
 
 		[Fact]
