@@ -204,6 +204,7 @@ namespace Evlatia.DataLibrary
                 var trx = tw.Transaction;
                 #region Guardar pagos
                 var exito = DAPagos.Aplicar(idMovimiento, pago, conn, trx); ;
+                if (!exito) throw new ZeionException(Resources.PagoNoAplicadoNoContinuar);
                 if (exito)
                 {
                     if (pagoRestante != null)

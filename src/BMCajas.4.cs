@@ -248,8 +248,8 @@ namespace Evlatia.DataLibrary
                     objBodyRequestCreditoReal.AuthHeader = new AuthHeader();
                     objBodyRequestCreditoReal.Input = new TorrevelFacturas.WebserviceCrediErp.Pago();
 
-                    objBodyRequestCreditoReal.AuthHeader.UsuarioClave = "<CREDIERP_PASSWORD>";
-                    objBodyRequestCreditoReal.AuthHeader.UsuarioNombre = "<CREDIERP_USER>";
+                    objBodyRequestCreditoReal.AuthHeader.UsuarioClave = Globales.CrediErpClave;
+                    objBodyRequestCreditoReal.AuthHeader.UsuarioNombre = Globales.CrediErpUsuario;
 
                     wsPago WebAdd = new wsPago();
                     // The same assignment reference is sent both as the credit reference and as
@@ -269,13 +269,12 @@ namespace Evlatia.DataLibrary
 
                     WebAdd = objClienteSoapCreditoReal.WSAddPago(objBodyRequestCreditoReal.AuthHeader, objBodyRequestCreditoReal.Input);
                    
-                    // The web payment id is stored only when the service reports success, and
-                    // Commit runs each time that happens. Payments the service does not accept
-                    // keep no web id.
+                    // The web payment id is stored only when the service reports success; the
+                    // ids are committed together after the loop. Payments the service does not
+                    // accept keep no web id.
                     if (WebAdd.Estatus == true)
                     {
                             DAPagos.PagosActualizaridpagoweb(pago.Id, WebAdd.nIdPago, conn, trans);
-                            tw.Commit();
                     }
 
                         #endregion credito real
@@ -283,6 +282,7 @@ namespace Evlatia.DataLibrary
 
                     
                 }
+                tw.Commit();
             }            
 
             // The remainder is appended only after reporting, so it is never sent to the credit
@@ -412,8 +412,8 @@ namespace Evlatia.DataLibrary
                     objBodyRequestCreditoReal.AuthHeader = new AuthHeader();
                     objBodyRequestCreditoReal.Input = new TorrevelFacturas.WebserviceCrediErp.Pago();
 
-                    objBodyRequestCreditoReal.AuthHeader.UsuarioClave = "<CREDIERP_PASSWORD>";
-                    objBodyRequestCreditoReal.AuthHeader.UsuarioNombre = "<CREDIERP_USER>";
+                    objBodyRequestCreditoReal.AuthHeader.UsuarioClave = Globales.CrediErpClave;
+                    objBodyRequestCreditoReal.AuthHeader.UsuarioNombre = Globales.CrediErpUsuario;
 
                     wsPago WebAdd = new wsPago();
                     objBodyRequestCreditoReal.Input.sRefCredito = cesionCliente.Solicitud;
@@ -426,12 +426,11 @@ namespace Evlatia.DataLibrary
                     objBodyRequestCreditoReal.Input.nIdTipoPago = 3;
 
                     WebAdd = objClienteSoapCreditoReal.WSAddPago(objBodyRequestCreditoReal.AuthHeader, objBodyRequestCreditoReal.Input);                       
-                    // As in the other method, the web id is saved and committed only on a
-                    // successful response.
+                    // As in the other method, the web id is saved only on a successful response
+                    // and committed after the loop.
                     if (WebAdd.Estatus == true)
                     {
                             DAPagos.PagosActualizaridpagoweb(pago.Id, WebAdd.nIdPago, conn, trans);
-                            tw.Commit();
                         }
                         
 
@@ -440,6 +439,7 @@ namespace Evlatia.DataLibrary
 
 
                 }
+                tw.Commit();
             }
 
             if (pagoParcialidad != null)

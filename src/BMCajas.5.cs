@@ -87,10 +87,9 @@ namespace Evlatia.DataLibrary
 
                     serieSolicitud = credito2.Serie;
                     folioSolicitud = credito2.Folio;
-                    // The cache key joins series and folio with no separator, so series "A" with
-                    // folio 12 and series "A1" with folio 2 both give "A12" and share one cached
-                    // invoice.
-                    cache = serieSolicitud + folioSolicitud.ToString();
+                    // The cache key joins series and folio with a separator, so series "A" with
+                    // folio 12 and series "A1" with folio 2 stay two invoices.
+                    cache = serieSolicitud + "|" + folioSolicitud.ToString();
 
                     if (comprobantesCache.ContainsKey(cache))
                         comprobante = comprobantesCache[cache];

@@ -117,11 +117,9 @@ namespace Evlatia.DataLibrary
                                 }
                             }
                         }
-
-                        // Commit sits inside the foreach, so it runs once per payment, including
-                        // payments that produced no receipt.
-                        t.Commit();
                     }
+                    // The receipts of every payment are committed together, once.
+                    t.Commit();
                 }
 
             using (TransactionWrapper t = new TransactionWrapper(Globales.ConnectionString))
@@ -141,15 +139,15 @@ namespace Evlatia.DataLibrary
                     wsInformacionFacturacionRequest InfoSolicitud;
                     Ifix = new InformacionFacturacion();
                     auth = new AuthHeader();
-                    auth.UsuarioNombre = "<usuario>"; //usuario
-                    auth.UsuarioClave = "'<clave>'"; //contraseña entre comillas '' para que tome la cadena y no error por usar --
+                    auth.UsuarioNombre = Globales.CrediErpUsuario; //usuario
+                    auth.UsuarioClave = "'" + Globales.CrediErpClave + "'"; //contraseña entre comillas '' para que tome la cadena y no error por usar --
                     _clientecrediErp = new ClientesCrediErp();
                     sClient = new WSEvlatiaCrediErpSoapClient();
                     InfoSolicitud = new wsInformacionFacturacionRequest();
                     InfoSolicitud.AuthHeader = new AuthHeader();
                     InfoSolicitud.Input = new InformacionFacturacion();
-                    InfoSolicitud.AuthHeader.UsuarioClave = "<clave>"; //contraseña
-                    InfoSolicitud.AuthHeader.UsuarioNombre = "<usuario>"; //usuario
+                    InfoSolicitud.AuthHeader.UsuarioClave = Globales.CrediErpClave; //contraseña
+                    InfoSolicitud.AuthHeader.UsuarioNombre = Globales.CrediErpUsuario; //usuario
                     WSInfoFacturacion _nuevafactura = new WSInfoFacturacion();
                     InfoSolicitud.Input.nIdProspecto = c.idprospecto;
                     InfoSolicitud.Input.sFolio = Convert.ToString(regular.Folio);

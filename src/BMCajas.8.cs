@@ -489,7 +489,7 @@ namespace Evlatia.DataLibrary
             }
 
             registro.ModificadoPor = BMPersonal.ObtenerIdEmpleadoEnSesion();
-            return DAPolizasSeguro.Guardar(registro);
+            return DAPolizasSeguro.Guardar(registro, conexion, transaccion);
         }
 
         /// <summary>

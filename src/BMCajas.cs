@@ -694,13 +694,13 @@ namespace Evlatia.DataLibrary
                         if (app.Tipo == TipoPago.Devolucion && saldo.Origen == TipoOrigenSaldoAFavor.NotaDeCredito)
                         {
                             //Se obtiene el comprobante original
-                            var original = DAComprobantes.Obtener(TipoComprobante.Factura, 0, saldo.IdOrigen, 0, 0, "0", 0, DateTime.MinValue, DateTime.MinValue, OrigenComprobante.Venta, 0, 0, 0);
+                            var original = DAComprobantes.Obtener(TipoComprobante.Factura, 0, saldo.IdOrigen, 0, 0, "0", 0, DateTime.MinValue, DateTime.MinValue, OrigenComprobante.Venta, 0, 0, 0, connection);
                             // Only the first matching invoice of the balance's origin is replaced
                             // when a return payment is settled with a credit note balance.
                             if (original != null && original.Count() > 0)
                             {
                                 var c = original?[0];
-                                if (c != null) DAComprobantes.AsociarPorSustitucion(0, c.Id, idEmpleado);
+                                if (c != null) DAComprobantes.AsociarPorSustitucion(0, c.Id, idEmpleado, connection, transaction);
                             }
                         }
                     }

@@ -13,6 +13,16 @@ namespace Evlatia.DataLibrary.Configuration
 		public static string ConnectionString { get; set; } = Environment.GetEnvironmentVariable("EVLATIA_CONNECTION") ?? "Server=localhost;Database=evlatia;User ID=evlatia;Password=evlatia";
 
 		/// <summary>
+		/// Usuario del servicio de CrediErp: la variable de ambiente EVLATIA_CREDIERP_USUARIO.
+		/// </summary>
+		public static string CrediErpUsuario { get; set; } = Environment.GetEnvironmentVariable("EVLATIA_CREDIERP_USUARIO");
+
+		/// <summary>
+		/// Clave del usuario del servicio de CrediErp: la variable de ambiente EVLATIA_CREDIERP_CLAVE.
+		/// </summary>
+		public static string CrediErpClave { get; set; } = Environment.GetEnvironmentVariable("EVLATIA_CREDIERP_CLAVE");
+
+		/// <summary>
 		/// Artículo del concepto de cargo adicional (y pago mensual) de Ultracrédito.
 		/// </summary>
 		public static uint ArticuloUltracreditoCargoAdicional { get; set; } = 1;

@@ -3,6 +3,7 @@ using System.Linq;
 using Evlatia.DataLibrary.Configuration;
 using Evlatia.Entities;
 using Xunit;
+using Zeion.Data.Wrappers;
 using Zeion.Exceptions;
 
 namespace Evlatia.DataLibrary.Tests
@@ -91,6 +92,11 @@ namespace Evlatia.DataLibrary.Tests
 			DateTime fecha = new DateTime(2025, 1, 31);
 			(uint idVenta, uint idFactura) = VentaAsegurada("MES", 6, fecha);
 			PolizaSeguro poliza = new PolizaSeguro { IdVenta = idVenta, IdFactura = idFactura, Nombre = "JUAN", SegundoNombre = "CARLOS", Paterno = "PEREZ", Materno = "LOPEZ", Status = Status.Nuevo };
+			// Saved in the caller's transaction, the policy goes when the caller rolls back.
+			PolizaSeguro deshecha = new PolizaSeguro { IdVenta = idVenta, IdFactura = idFactura, Nombre = "ANA", Paterno = "RUIZ", Status = Status.Nuevo };
+			using (TransactionWrapper tw = new TransactionWrapper(Globales.ConnectionString))
+				Assert.True(BMCajas.GuardarPolizaSeguro(deshecha, tw.Connection, tw.Transaction));
+			Assert.Null(BMCajas.ObtenerPolizaSeguro(deshecha.Id));
 
 			Assert.True(BMCajas.GuardarPolizaSeguro(poliza));
 

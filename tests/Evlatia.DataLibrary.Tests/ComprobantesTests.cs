@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.IO;
 using System.Linq;
+using Evlatia.DataLibrary.Configuration;
 using Evlatia.Entities;
 using Xunit;
 using Zeion.Exceptions;
@@ -75,12 +76,14 @@ namespace Evlatia.DataLibrary.Tests
 			Bd.Insertar("UPDATE Clientes SET idprospecto = @p0 WHERE Id = @p0", idCliente);
 			string solicitud = Guid.NewGuid().ToString("N");
 			Bd.Insertar("INSERT INTO CreditoRealClientes (IdCliente, IdVenta, Solicitud, CveTipo, CveStatus) VALUES (@p0, @p1, @p2, 'UC1', 'ACT')", idCliente, idVenta, solicitud);
+			// The credit service is sent the configured user.
+			Globales.CrediErpUsuario = "CAJA-PRUEBA";
 
 			Comprobante factura = Assert.Single(BMCajas.GenerarComprobantePorVenta(idVenta, movimiento.Id));
 
 			Assert.Equal(1, Convert.ToInt32(Bd.Valor("SELECT EstatusWebservice FROM CreditoRealClientes WHERE IdVenta = @p0", idVenta)));
 			string salida = Environment.GetEnvironmentVariable("EVLATIA_SALIDA") is string s && s.Trim() != "" ? s : Path.Combine(Path.GetTempPath(), "evlatia");
-			Assert.Contains($"nIdProspecto={idCliente}\tsSerie={factura.Serie}\tsFolio={factura.Folio}\tsReferenciaEvlatia={solicitud}",
+			Assert.Contains($"UsuarioNombre=CAJA-PRUEBA\tnIdProspecto={idCliente}\tsSerie={factura.Serie}\tsFolio={factura.Folio}\tsReferenciaEvlatia={solicitud}",
 				File.ReadAllText(Path.Combine(salida, "crediErp_facturacion.log")));
 		}
 

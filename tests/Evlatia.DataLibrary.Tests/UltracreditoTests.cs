@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using Evlatia.DataLibrary.Configuration;
 using Evlatia.Entities;
 using Xunit;
 using Zeion.Exceptions;
@@ -147,6 +148,8 @@ namespace Evlatia.DataLibrary.Tests
 			// With a payment of the sale already collected, the instalments' receipts are Egreso.
 			Pago(idVenta, "CON", 100m, 0, "APL", 1);
 			uint primero = Pago(idVenta, "CRE", 400m, 1), segundo = Pago(idVenta, "CRE", 400m, 2);
+			// The credit service is sent the configured user.
+			Globales.CrediErpUsuario = "CAJA-PRUEBA";
 
 			Pagos dacion = BMCajas.AplicarPagoUltracreditoPorImporteDacion(movimiento.Id, idCredito, 600m);
 
@@ -156,7 +159,7 @@ namespace Evlatia.DataLibrary.Tests
 			foreach (Pago pago in dacion.Take(2))
 			{
 				Assert.Equal((TipoComprobante.Egreso, pago.Comprobante.Id, "V" + idVenta), (pago.Comprobante.Tipo, Columna<uint>("IdComprobante", pago.Id), Columna<string>("SerieOriginal", pago.Id)));
-				Assert.Contains(reportados, l => l.Contains("\tnIdPago=" + Columna<int>("IdPagoWeb", pago.Id) + "\t") && l.Contains("sRefCredito=" + solicitud) && l.Contains("nImporte=" + pago.Importe.ToString(CultureInfo.InvariantCulture)) && l.EndsWith("nIdTipoPago=4"));
+				Assert.Contains(reportados, l => l.Contains("\tnIdPago=" + Columna<int>("IdPagoWeb", pago.Id) + "\tUsuarioNombre=CAJA-PRUEBA\t") && l.Contains("sRefCredito=" + solicitud) && l.Contains("nImporte=" + pago.Importe.ToString(CultureInfo.InvariantCulture)) && l.EndsWith("nIdTipoPago=4"));
 			}
 			Assert.Equal(DBNull.Value, Bd.Valor("SELECT IdPagoWeb FROM Pagos WHERE Id = @p0", dacion[2].Id));
 
