@@ -140,7 +140,7 @@ CREATE TABLE Pagos (
 	ModificadoPor INT UNSIGNED NOT NULL DEFAULT 0
 ) ENGINE=InnoDB;
 
--- Cash cut, deposit slips, vouchers and ledger entries (issue 8). Flags are CHAR(1) '0'/'1' so that the
+-- Cash cut, deposit slips, vouchers and ledger entries. Flags are CHAR(1) '0'/'1' so that the
 -- callers, which compare them as text with "1", read them as such.
 
 -- The daily cut of a branch: CveStatus '1' once made (with the day's total), Autorizado '1' once authorized.
@@ -249,7 +249,7 @@ CREATE TABLE CuentasContables (
 	KEY (Solicitud)
 ) ENGINE=InnoDB;
 
--- Sale payments and customer credit balances (issue 4).
+-- Sale payments and customer credit balances.
 
 -- Customers; client 1 is BMCajas.PUBLICO_GENERAL.
 CREATE TABLE Clientes (
@@ -400,7 +400,7 @@ CREATE TABLE CreditoRealClientes (
 	KEY (Solicitud)
 ) ENGINE=InnoDB;
 
--- Commission invoicing and insurance policies (issue 7).
+-- Commission invoicing and insurance policies.
 
 -- A sale's lines: Importe = Cantidad x PrecioUnitario - Descuento + Impuesto.
 CREATE TABLE VentasDetalle (
@@ -459,7 +459,7 @@ CREATE TABLE PolizasSeguro (
 	KEY (IdVenta)
 ) ENGINE=InnoDB;
 
--- Ultracrédito payments, credit-provider instalments and counter-receipts (issue 6). Pagos.IdPagoWeb is the id that
+-- Ultracrédito payments, credit-provider instalments and counter-receipts. Pagos.IdPagoWeb is the id that
 -- CrediErp gave a payment reported to it.
 
 -- Instalments of a customer credit as the credit provider sends them (Referencia within the credit's Solicitud):
@@ -526,7 +526,7 @@ CREATE VIEW PagosCreditosVista AS
 		(SELECT MAX(p.FechaPago) FROM PagosUltraCreditosPagos l JOIN Pagos p ON p.Id = l.IdPago WHERE l.IdPagoCredito = pc.Id) AS FechaPago
 	FROM PagosUltraCreditos pc JOIN CreditoRealClientes cr ON cr.Id = pc.IdCreditoCliente LEFT JOIN Comprobantes f ON f.Id = cr.IdComprobante;
 
--- Comprobantes: receivers, stamps, emission data (issue 5).
+-- Comprobantes: receivers, stamps, emission data.
 
 -- SAT tax regimes (régimen fiscal), by their SAT key.
 CREATE TABLE RegimenesFiscales (

@@ -42,7 +42,7 @@ END;;
 
 DELIMITER ;
 
--- Cash cut of a branch and day (issue 8). P_Fecha counts by its date; P_IdUsuario of the reads is not used.
+-- Cash cut of a branch and day. P_Fecha counts by its date; P_IdUsuario of the reads is not used.
 DELIMITER ;;
 
 -- The branch's cut of that day with its state (cvestatus '1' made, autorizado '1' authorized); no row before the cut.

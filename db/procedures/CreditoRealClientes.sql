@@ -10,7 +10,7 @@ DELIMITER ;
 
 DELIMITER ;;
 
--- Stores how CrediErp took the invoice of the sale's credits (1: reported). Written by issue 5 (J18).
+-- Stores how CrediErp took the invoice of the sale's credits (1: reported).
 CREATE PROCEDURE CreditoRealClientes_GuardarEstatusWebservice(IN P_IdVenta INT UNSIGNED, IN P_Estatus INT)
 BEGIN
 	UPDATE CreditoRealClientes SET EstatusWebservice = P_Estatus WHERE IdVenta = P_IdVenta;

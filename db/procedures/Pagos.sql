@@ -221,7 +221,7 @@ DELIMITER ;
 
 DELIMITER ;;
 
--- Comprobantes (issue 5): the (first) payment tied to a comprobante.
+-- Comprobantes: the (first) payment tied to a comprobante.
 CREATE PROCEDURE Pagos_ObtenerPorComprobante(IN P_IdComprobante INT UNSIGNED)
 BEGIN
 	SELECT * FROM Pagos WHERE IdComprobante = P_IdComprobante ORDER BY Id LIMIT 1;
@@ -241,7 +241,7 @@ DELIMITER ;
 
 DELIMITER ;;
 
--- Ultracrédito payments and counter-receipts (issue 6).
+-- Ultracrédito payments and counter-receipts.
 
 -- The collection payments linked to a credit instalment.
 CREATE PROCEDURE Pagos_ObtenerPorPagoUltracredito(IN P_IdPagoCredito INT UNSIGNED)

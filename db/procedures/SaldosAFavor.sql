@@ -90,7 +90,7 @@ DELIMITER ;
 
 DELIMITER ;;
 
--- Comprobantes (issue 5): the (newest) balance an origin created.
+-- Comprobantes: the (newest) balance an origin created.
 CREATE PROCEDURE SaldosAFavor_ObtenerPorOrigen(IN P_CveOrigen VARCHAR(3), IN P_IdOrigen INT UNSIGNED)
 BEGIN
 	SELECT * FROM SaldosAFavor WHERE CveOrigen = P_CveOrigen AND IdOrigen = P_IdOrigen ORDER BY Id DESC LIMIT 1;

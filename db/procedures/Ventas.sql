@@ -78,7 +78,7 @@ DELIMITER ;
 
 DELIMITER ;;
 
--- The sale of a customer credit (CreditoRealClientes.Id), read like Ventas_ObtenerPorId (issue 6).
+-- The sale of a customer credit (CreditoRealClientes.Id), read like Ventas_ObtenerPorId.
 CREATE PROCEDURE Ventas_ObtenerPorUltracredito(IN P_IdCredito INT UNSIGNED)
 BEGIN
 	DECLARE v_venta INT UNSIGNED DEFAULT (SELECT IdVenta FROM CreditoRealClientes WHERE Id = P_IdCredito);

@@ -7,7 +7,7 @@ using Zeion.Exceptions;
 namespace Evlatia.DataLibrary.Tests
 {
 	/// <summary>
-	/// J2–J5: cajas y series, bancos, cheques y la sesión de caja.
+	/// Cajas y series, bancos, cheques y la sesión de caja.
 	/// </summary>
 	public class CajasTests : ConSesion
 	{

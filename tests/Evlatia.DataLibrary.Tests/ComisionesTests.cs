@@ -9,7 +9,7 @@ using Zeion.Exceptions;
 namespace Evlatia.DataLibrary.Tests
 {
 	/// <summary>
-	/// J17 (facturación de comisiones) y J26 (pólizas de seguro de vida).
+	/// Facturación de comisiones y pólizas de seguro de vida.
 	/// </summary>
 	public class ComisionesTests : ConSesion
 	{

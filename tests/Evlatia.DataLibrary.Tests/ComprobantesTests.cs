@@ -10,7 +10,7 @@ using Zeion.Exceptions;
 namespace Evlatia.DataLibrary.Tests
 {
 	/// <summary>
-	/// J18–J25: comprobantes de una venta, datos fiscales, notas de crédito, emisión, cambio de método de pago,
+	/// Comprobantes de una venta, datos fiscales, notas de crédito, emisión, cambio de método de pago,
 	/// cancelación, consultas y conceptos.
 	/// </summary>
 	public class ComprobantesTests : ConSesion

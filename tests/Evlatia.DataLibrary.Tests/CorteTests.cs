@@ -8,7 +8,7 @@ using Zeion.Exceptions;
 namespace Evlatia.DataLibrary.Tests
 {
 	/// <summary>
-	/// J28–J31: corte de caja, fichas y vouchers, cambio de método de pago, pólizas del corte y de proveedores.
+	/// Corte de caja, fichas y vouchers, cambio de método de pago, pólizas del corte y de proveedores.
 	/// </summary>
 	public class CorteTests : ConSesion
 	{

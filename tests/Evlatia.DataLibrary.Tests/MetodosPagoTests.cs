@@ -4,7 +4,7 @@ using Xunit;
 namespace Evlatia.DataLibrary.Tests
 {
 	/// <summary>
-	/// J1: catálogo de métodos de pago.
+	/// Catálogo de métodos de pago.
 	/// </summary>
 	public class MetodosPagoTests : ConSesion
 	{

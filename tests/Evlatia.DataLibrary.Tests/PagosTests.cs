@@ -7,7 +7,7 @@ using Zeion.Exceptions;
 namespace Evlatia.DataLibrary.Tests
 {
 	/// <summary>
-	/// J6–J10 y J27: pagos de una venta (calendario, cobro, contra entrega, apartados, correcciones) y saldos a favor.
+	/// Pagos de una venta (calendario, cobro, contra entrega, apartados, correcciones) y saldos a favor.
 	/// </summary>
 	public class PagosTests : ConSesion
 	{

@@ -10,7 +10,7 @@ using Zeion.Exceptions;
 namespace Evlatia.DataLibrary.Tests
 {
 	/// <summary>
-	/// J11–J16: pagos de Ultracrédito en caja, dación y quebranto, segundo crédito, parcialidades del proveedor de crédito
+	/// Pagos de Ultracrédito en caja, dación y quebranto, segundo crédito, parcialidades del proveedor de crédito
 	/// y contrarecibos.
 	/// </summary>
 	public class UltracreditoTests : ConSesion
@@ -127,7 +127,7 @@ namespace Evlatia.DataLibrary.Tests
 			Assert.All(pagos.Take(2), p => Assert.Equal((TipoComprobante.Ingreso, idBanco), (p.Comprobante.Tipo, BMCajas.ObtenerPago(p.Id).Cheque.IdBancoDestino)));
 			Assert.Equal(new[] { segundo, pagos[2].Id }, BMCajas.ObtenerCreditosPorVenta(idVenta).Single(c => c.Id == idParcialidad).Pagos.Select(p => p.Id));
 
-			// J14: the collected 700 of the account (nothing overdue) is offered as a second credit, by request and by client.
+			// The collected 700 of the account (nothing overdue) is offered as a second credit, by request and by client.
 			uint idCliente = Convert.ToUInt32(Bd.Valor("SELECT IdCliente FROM Ventas WHERE Id = @p0", idVenta));
 			foreach (Ordennuevocredito orden in new[] { BMCajas.Obtenerordennuevocredito(solicitud), BMCajas.Obtenerordennuevocreditoporcliente(idCliente) })
 				Assert.Equal((solicitud, idCliente, 700m), (orden.Solicitud, orden.IdCliente, orden.Importe));
