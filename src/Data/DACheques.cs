@@ -25,8 +25,8 @@ namespace Evlatia.DataLibrary.Data {
             Command commandWrapper = CommandsHelper.GetCommand("Cheques.ObtenerPorId");
             commandWrapper["P_Id"] = id;
             using (ConnectionWrapper wrapper = new ConnectionWrapper(Globales.ConnectionString, conexion, null)) {
-                using (DbDataReader boltsReader = SqlHelper.ExecuteReader(wrapper, commandWrapper)) {
-                    if (boltsReader.Read()) return new Cheque(boltsReader);
+                using (DbDataReader reader = SqlHelper.ExecuteReader(wrapper, commandWrapper)) {
+                    if (reader.Read()) return new Cheque(reader);
                 }
             }
             return null;
@@ -40,9 +40,9 @@ namespace Evlatia.DataLibrary.Data {
             Command commandWrapper = CommandsHelper.GetCommand("Cheques.ObtenerPorId");
             commandWrapper["P_Id"] = registro.Id;
             using (ConnectionWrapper wrapper = new ConnectionWrapper(Globales.ConnectionString, conexion, null)) {
-                using (DbDataReader boltsReader = SqlHelper.ExecuteReader(wrapper, commandWrapper)) {
-                    if (boltsReader.Read()) {
-                        registro.Extract(boltsReader);
+                using (DbDataReader reader = SqlHelper.ExecuteReader(wrapper, commandWrapper)) {
+                    if (reader.Read()) {
+                        registro.Extract(reader);
                         return true;
                     }
                 }
@@ -57,8 +57,8 @@ namespace Evlatia.DataLibrary.Data {
             Command commandWrapper = CommandsHelper.GetCommand("Cheques.ObtenerPorPago");
             commandWrapper["P_IdPago"] = idPago;
             using (ConnectionWrapper wrapper = new ConnectionWrapper(Globales.ConnectionString, conexion, null)) {
-                using (DbDataReader boltsReader = SqlHelper.ExecuteReader(wrapper, commandWrapper)) {
-                    if (boltsReader.Read()) return new Cheque(boltsReader);
+                using (DbDataReader reader = SqlHelper.ExecuteReader(wrapper, commandWrapper)) {
+                    if (reader.Read()) return new Cheque(reader);
                 }
             }
             return null;
@@ -73,8 +73,8 @@ namespace Evlatia.DataLibrary.Data {
             commandWrapper["P_IdBanco"] = idBanco;
             commandWrapper["P_Folio"] = folio;
             using (ConnectionWrapper wrapper = new ConnectionWrapper(Globales.ConnectionString, conexion, null)) {
-                using (DbDataReader boltsReader = SqlHelper.ExecuteReader(wrapper, commandWrapper)) {
-                    if (boltsReader.Read()) return new Cheque(boltsReader);
+                using (DbDataReader reader = SqlHelper.ExecuteReader(wrapper, commandWrapper)) {
+                    if (reader.Read()) return new Cheque(reader);
                 }
             }
             return null;
@@ -87,8 +87,8 @@ namespace Evlatia.DataLibrary.Data {
             Command commandWrapper = CommandsHelper.GetCommand("Cheques.ObtenerPorVenta");
             commandWrapper["P_IdVenta"] = idVenta;
             using (ConnectionWrapper wrapper = new ConnectionWrapper(Globales.ConnectionString, conexion, null)) {
-                using (DbDataReader boltsReader = SqlHelper.ExecuteReader(wrapper, commandWrapper)) {
-                    return new Cheques(boltsReader);
+                using (DbDataReader reader = SqlHelper.ExecuteReader(wrapper, commandWrapper)) {
+                    return new Cheques(reader);
                 }
             }
         }
@@ -101,8 +101,8 @@ namespace Evlatia.DataLibrary.Data {
             Command commandWrapper = CommandsHelper.GetCommand("ChequesProveedor_ObtenerPorIdpago");
             commandWrapper["P_Id"] = idVenta;
             using (ConnectionWrapper wrapper = new ConnectionWrapper(Globales.ConnectionString, conexion, null)) {
-                using (DbDataReader boltsReader = SqlHelper.ExecuteReader(wrapper, commandWrapper)) {
-                    return new Cheques(boltsReader);
+                using (DbDataReader reader = SqlHelper.ExecuteReader(wrapper, commandWrapper)) {
+                    return new Cheques(reader);
                 }
             }
         }
@@ -121,8 +121,8 @@ namespace Evlatia.DataLibrary.Data {
             commandWrapper["P_Pagina"] = pagina;
             commandWrapper["P_Registros"] = registros;
             using (ConnectionWrapper wrapper = new ConnectionWrapper(Globales.ConnectionString, conexion, null)) {
-                using (DbDataReader boltsReader = SqlHelper.ExecuteReader(wrapper, commandWrapper)) {
-                    return new Cheques(boltsReader);
+                using (DbDataReader reader = SqlHelper.ExecuteReader(wrapper, commandWrapper)) {
+                    return new Cheques(reader);
                 }
             }
         }

@@ -26,8 +26,8 @@ namespace Evlatia.DataLibrary.Data {
             Command commandWrapper = CommandsHelper.GetCommand("Contrarecibos.ObtenerPorId");
             commandWrapper["P_Id"] = id;
             using (ConnectionWrapper wrapper = new ConnectionWrapper(Globales.ConnectionString, conexion, null)) {
-                using (DbDataReader boltsReader = SqlHelper.ExecuteReader(wrapper, commandWrapper)) {
-                    if (boltsReader.Read()) return new Contrarecibo(boltsReader);
+                using (DbDataReader reader = SqlHelper.ExecuteReader(wrapper, commandWrapper)) {
+                    if (reader.Read()) return new Contrarecibo(reader);
                 }
             }
             return null;
@@ -41,9 +41,9 @@ namespace Evlatia.DataLibrary.Data {
             Command commandWrapper = CommandsHelper.GetCommand("Contrarecibos.ObtenerPorId");
             commandWrapper["P_Id"] = registro.Id;
             using (ConnectionWrapper wrapper = new ConnectionWrapper(Globales.ConnectionString, conexion, null)) {
-                using (DbDataReader boltsReader = SqlHelper.ExecuteReader(wrapper, commandWrapper)) {
-                    if (boltsReader.Read()) {
-                        registro.Extract(boltsReader);
+                using (DbDataReader reader = SqlHelper.ExecuteReader(wrapper, commandWrapper)) {
+                    if (reader.Read()) {
+                        registro.Extract(reader);
                         return true;
                     }
                 }
@@ -65,8 +65,8 @@ namespace Evlatia.DataLibrary.Data {
             commandWrapper["P_Pagina"] = pagina;
             commandWrapper["P_Registros"] = registros;
             using (ConnectionWrapper wrapper = new ConnectionWrapper(Globales.ConnectionString, conexion, null)) {
-                using (DbDataReader boltsReader = SqlHelper.ExecuteReader(wrapper, commandWrapper)) {
-                    return new Contrarecibos(boltsReader);
+                using (DbDataReader reader = SqlHelper.ExecuteReader(wrapper, commandWrapper)) {
+                    return new Contrarecibos(reader);
                 }
             }
         }
