@@ -252,8 +252,7 @@ namespace Evlatia.DataLibrary
         {
             uint idSupervisor = Privilegios.ValidarPermiso(Privilegios.PERMISO_CAJA_CORREGIR_PAGOS);
 
-            Pagos pagos = DAPagos.Intercambiar(idPagoOrigen, idPagoDestino, idSupervisor);
-            return pagos;
+            return DAPagos.Intercambiar(idPagoOrigen, idPagoDestino, idSupervisor);
         }
         /// <summary>
         /// Settles a payment that was due on delivery. A payment already finalized is returned as
@@ -311,10 +310,10 @@ namespace Evlatia.DataLibrary
         {
             uint idEmpleado = Privilegios.ValidarPermiso(Privilegios.PERMISO_CAJA_APLICAR_PAGOS);
 
-            // Until the insert below, this variable holds the incoming payment's id, not a sale
-            // id. Afterwards it holds the id of the newly inserted payment.
-            uint idVenta = pago.Id;
-            Evlatia.Entities.Pago auxPago = DAPagos.Obtener(idVenta);
+            // Until the insert below, this variable holds the incoming payment's id. Afterwards it
+            // holds the id of the newly inserted payment.
+            uint idPago = pago.Id;
+            Evlatia.Entities.Pago auxPago = DAPagos.Obtener(idPago);
 
             if (auxPago != null)
             {
@@ -360,11 +359,11 @@ namespace Evlatia.DataLibrary
                 if (idSaldo != 0)
                 {
                     //Validar que el método de pago acepte saldo
-                    Evlatia.Entities.MetodoPago idmetodopago = DAMetodosPago.Obtener(idMetodo, t.Connection);
-                    if (idmetodopago == null)
+                    Evlatia.Entities.MetodoPago metodoPago = DAMetodosPago.Obtener(idMetodo, t.Connection);
+                    if (metodoPago == null)
                         throw new ZeionException(Properties.Resources.MetodoPagoNoExiste);
 
-                    if (idmetodopago.AplicaSaldo == Logical.Si)
+                    if (metodoPago.AplicaSaldo == Logical.Si)
                     {
                         saldoFavor = DASaldosAFavor.Obtener(idSaldo, t.Connection);
                         if (saldoFavor == null)
@@ -386,15 +385,15 @@ namespace Evlatia.DataLibrary
                 if (!DAPagos.InsertarPago(pago, idEmpleado, t.Connection, t.Transaction))
                     throw new ZeionException(Properties.Resources.PagoNoInsertado);
 
-                idVenta = pago.Id;
+                idPago = pago.Id;
 
                 //Aplica el pago
-                pago = DAPagos.Aplicar(idMovimiento, idVenta, idMetodo, importeAplicar, idEmpleado, idSaldo, t.Connection, t.Transaction);
+                pago = DAPagos.Aplicar(idMovimiento, idPago, idMetodo, importeAplicar, idEmpleado, idSaldo, t.Connection, t.Transaction);
 
                 // The store credit is consumed only when the payment was actually applied. Any
                 // failure throws inside the transaction, so nothing is committed.
                 if (pago != null && idSaldo != 0)
-                    if (!DASaldosAFavor.Aplicar(idSaldo, idVenta, idEmpleado, t.Connection, t.Transaction))
+                    if (!DASaldosAFavor.Aplicar(idSaldo, idPago, idEmpleado, t.Connection, t.Transaction))
                         throw new ZeionException(Properties.Resources.SaldoAFavorNoAplicado);
 
                 DbConnection con = t.Connection;
@@ -634,7 +633,7 @@ namespace Evlatia.DataLibrary
                     Tipo = TipoPago.PagoCargoExtraUltracredito
                 };
 
-                decimal impuestoCapital = Math.Round((importeCargo / (1M + impuestoRegion)) * impuestoRegion, 2);
+                decimal impuestoCargo = Math.Round((importeCargo / (1M + impuestoRegion)) * impuestoRegion, 2);
                 
                 comprobanteCargoAdicional = new Evlatia.Entities.Comprobante
                 {
@@ -646,7 +645,7 @@ namespace Evlatia.DataLibrary
                     IdRazonSocial = venta.IdRazonSocial,
                     IdVenta = idVenta,
                     Importe = importeCargo,
-                    Impuesto = impuestoCapital,
+                    Impuesto = impuestoCargo,
                     Intereses = 0,
                     ModificadoPor = idUsuario,
                     Observaciones = string.Empty,
@@ -654,7 +653,7 @@ namespace Evlatia.DataLibrary
                     PorcentajeImpuesto = impuestoRegion,
                     PorcentajeInteres = 0,
                     PrimerPago = 0,
-                    Subtotal = importeCargo - impuestoCapital,
+                    Subtotal = importeCargo - impuestoCargo,
                     Tipo = TipoComprobante.Factura
                 };
 
@@ -663,7 +662,7 @@ namespace Evlatia.DataLibrary
                     Cantidad = 1,
                     IdArticulo = Evlatia.DataLibrary.Configuration.Globales.ArticuloUltracreditoCargoAdicional,
                     ImporteTotal = importeCargo,
-                    IVA = impuestoCapital,
+                    IVA = impuestoCargo,
                     ModificadoPor = idUsuario,
                     OrigenPrecio = OrigenPrecio.Moratorios,
                     Tipo = Evlatia.Entities.TipoArticulo.Refaccion

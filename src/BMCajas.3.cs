@@ -122,7 +122,7 @@ namespace Evlatia.DataLibrary
             // A remainder of one cent or less is dropped and no pending instalment is created for
             // it. For example, an original of 500.00 paid with 300.00 leaves a new pending payment
             // of 200.00 with the same due date, type and method.
-            if (importeRestante > new decimal(0.01))
+            if (importeRestante > 0.01m)
             {
                 pagoRestante = new Pago
                                {
@@ -203,7 +203,7 @@ namespace Evlatia.DataLibrary
                 var conn = tw.Connection;
                 var trx = tw.Transaction;
                 #region Guardar pagos
-                var exito = DAPagos.Aplicar(idMovimiento, pago, conn, trx); ;
+                var exito = DAPagos.Aplicar(idMovimiento, pago, conn, trx);
                 if (!exito) throw new ZeionException(Resources.PagoNoAplicadoNoContinuar);
                 if (exito)
                 {
@@ -259,10 +259,8 @@ namespace Evlatia.DataLibrary
             return temporal;
         }
 
-        private static Comprobante GenerarComprobantePorPago(MovimientoCaja movimiento, Sucursal sucursal, Pago pago, decimal pctIVA, ref int segundos, Comprobante original = null)
+        private static Comprobante GenerarComprobantePorPago(MovimientoCaja movimiento, Sucursal sucursal, Pago pago, decimal ivaPercentage, ref int segundos, Comprobante original = null)
         {
-            var ivaPercentage = pctIVA;
-
             var importe = pago.Importe;
             // This is the same tax-inclusive split, rounded to cents. With 116.00 at 0.16, the tax
             // is 116 - 100 = 16.00.
@@ -468,7 +466,7 @@ namespace Evlatia.DataLibrary
             // Vouchers are built before the transaction opens and kept on each payment through
             // pago.Comprobante. The counter offsets each voucher date by one more second, so
             // vouchers made in one call never share a timestamp.
-            foreach (var pagoCreado in pagosModificados) GenerarComprobantePorPago(movimiento, suc, pagoCreado, ivaPercentage, ref counter, craWithPadre);
+            foreach (var pagoModificado in pagosModificados) GenerarComprobantePorPago(movimiento, suc, pagoModificado, ivaPercentage, ref counter, craWithPadre);
 
             using (var tw = new TransactionWrapper(Globales.ConnectionString))
             {
@@ -478,16 +476,16 @@ namespace Evlatia.DataLibrary
                 // Every selected instalment must apply. The first failure throws, and the
                 // transaction is left uncommitted, so none of the payments, cheques or vouchers
                 // are saved.
-                foreach (var pagoAnteriorNoValido in pagosModificados)
+                foreach (var pagoModificado in pagosModificados)
                 {
-                    pagoAnteriorNoValido.ModificadoPor = idPrivilegioUsado;
-                    var exito = DAPagos.Aplicar(idMovimiento, pagoAnteriorNoValido, conn, trx);
+                    pagoModificado.ModificadoPor = idPrivilegioUsado;
+                    var exito = DAPagos.Aplicar(idMovimiento, pagoModificado, conn, trx);
 
                     if (!exito)
                     {
-                        var metodoPago = DAMetodosPago.Obtener(pagoAnteriorNoValido.IdMetodoPago, conn);
+                        var metodoPago = DAMetodosPago.Obtener(pagoModificado.IdMetodoPago, conn);
                         
-                        throw new ZeionException(Resources.PagoNoAplicadoNoContinuar, pagoAnteriorNoValido.Id, metodoPago.Nombre, pagoAnteriorNoValido.Importe);
+                        throw new ZeionException(Resources.PagoNoAplicadoNoContinuar, pagoModificado.Id, metodoPago.Nombre, pagoModificado.Importe);
                     }
                 }
 
@@ -495,16 +493,16 @@ namespace Evlatia.DataLibrary
                 // every save inserts a new row for the current payment.
                 var cheque = new Cheque();
 
-                foreach (var pagoCreado in pagosModificados)
+                foreach (var pagoModificado in pagosModificados)
                 {
                     // Payments whose method id is 1 get no cheque record. All others are recorded
                     // with the destination bank passed by the caller.
-                    if (pagoCreado.IdMetodoPago == 1)
+                    if (pagoModificado.IdMetodoPago == 1)
                         continue;
                     cheque.Id = 0;
                     cheque.IdBanco = 1;
                     cheque.IdBancoDestino = IdBanco;
-                    cheque.IdPago = pagoCreado.Id;
+                    cheque.IdPago = pagoModificado.Id;
                     cheque.ModificadoPor = idPrivilegioUsado;
                     if (!DACheques.GuardarUltrac(cheque, conn, trx)) throw new ZeionException(Resources.ChequeNoGuardadoNoAplicarPago);
                 }

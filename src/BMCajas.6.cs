@@ -75,7 +75,7 @@ namespace Evlatia.DataLibrary
                 using (TransactionWrapper t = new TransactionWrapper(Globales.ConnectionString))
                 {
                     DbConnection c = t.Connection;
-                    DbTransaction o = t.Transaction;
+                    DbTransaction tran = t.Transaction;
                     int indice = 0;
 
                     MovimientoCaja mc = DAMovimientos.Obtener(idMovimientoCaja);
@@ -103,17 +103,17 @@ namespace Evlatia.DataLibrary
                                     cp.ModificadoPor = idempleado;
                                     // The receipt is saved first so that cp.Id exists before the
                                     // concept and the payment are tied to it.
-                                    if (!DAComprobantes.Guardar(cp, c, o))
+                                    if (!DAComprobantes.Guardar(cp, c, tran))
                                         throw new ZeionException(Resources.ComprobantePagoParcialNoGuardado);
                                     if (concepto != null)
                                     {
                                         concepto.IdComprobante = cp.Id;
-                                        DAComprobantes.Guardar(concepto, c, o);
+                                        DAComprobantes.Guardar(concepto, c, tran);
                                     }
 
                                     if (cp != null)
                                         DAPagos.AsociarComprobanteParcialidad(p.Id, cp.Id, regular.Serie,
-                                            regular.Folio, StatusComprobante.PAGADO, c, o);
+                                            regular.Folio, StatusComprobante.PAGADO, c, tran);
                                 }
                             }
                         }
@@ -288,7 +288,7 @@ namespace Evlatia.DataLibrary
                 if (!DARazonesSociales.Guardar(razonSocial, Convert.ToUInt32(regimenfiscal), conexion, transaccion))
                     throw new ZeionException(Resources.RazonSocialNoCreada);
                 // Client 0 and client 1 never get the new legal name assigned.
-                if (idCliente > 0 && idCliente != 1)
+                if (idCliente > 0 && idCliente != PUBLICO_GENERAL)
                     DAClientes.AsignarRazonSocial(idCliente, razonSocial.Id, conexion, transaccion);
             }
             comprobante.IdRazonSocial = razonSocial.Id;
@@ -299,11 +299,11 @@ namespace Evlatia.DataLibrary
             {
                 if (direccion == null)
                     throw new ZeionException(Resources.FaltaDireccionComprobante);
-                String despo = direccion.Descripcion;
+                String descripcion = direccion.Descripcion;
                 direccion.ModificadoPor = idEmpleado;
-                if (!DADirecciones.GuardarDireccion((Direccion)direccion, conexion, transaccion))
+                if (!DADirecciones.GuardarDireccion(direccion, conexion, transaccion))
                     throw new ZeionException(Resources.DireccionNoGuardada);
-                direccion.Descripcion = despo;
+                direccion.Descripcion = descripcion;
                 comprobante.IdDireccion = direccion.Id;
             }
             // Legal name 1 never has an address assigned.
@@ -314,10 +314,9 @@ namespace Evlatia.DataLibrary
             // Concepts are saved only after the document, so each one gets the new document id.
             if (salida && conceptos != null)
             {
-                UInt32 IdC = comprobante.Id;
                 foreach (Concepto c in conceptos)
                 {
-                    c.IdComprobante = IdC;
+                    c.IdComprobante = comprobante.Id;
                     c.ModificadoPor = idEmpleado;
                     DAComprobantes.Guardar(c, conexion, transaccion);
                 }

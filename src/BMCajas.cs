@@ -129,10 +129,10 @@ namespace Evlatia.DataLibrary
             {
                 foreach (uint id in ids)
                 {
-                    MetodoPago faq = DAMetodosPago.Cancelar(id, idEmpleado, wrapper.Connection, wrapper.Transaction);
+                    MetodoPago cancelado = DAMetodosPago.Cancelar(id, idEmpleado, wrapper.Connection, wrapper.Transaction);
                     // Ids that yield no cancelled record are skipped, so the result can hold fewer
                     // items than ids.
-                    if (faq != null) canceladas.Add(faq);
+                    if (cancelado != null) canceladas.Add(cancelado);
                 }
                 wrapper.Commit();
             }
@@ -236,8 +236,8 @@ namespace Evlatia.DataLibrary
             {
                 foreach (uint id in ids)
                 {
-                    Caja faq = DACajas.Cancelar(id, idEmpleado, wrapper.Connection, wrapper.Transaction);
-                    if (faq != null) canceladas.Add(faq);
+                    Caja cancelada = DACajas.Cancelar(id, idEmpleado, wrapper.Connection, wrapper.Transaction);
+                    if (cancelada != null) canceladas.Add(cancelada);
                 }
                 wrapper.Commit();
             }
@@ -409,13 +409,13 @@ namespace Evlatia.DataLibrary
         public static DataSet Obtenercanceladosracimo()
         {
             var ds = DAPagos.Obtenercanceladosracimo();
-            var rows = ds.Tables[0];
-            foreach (DataRow r in rows.Rows)
+            var tabla = ds.Tables[0];
+            foreach (DataRow r in tabla.Rows)
             {
                 // Each row is queried individually and its status is stored before the list is
                 // read again.
                 timbrecancelado sal = ApalachesFacturas.generacionfactura.clscfd.CANCELARTIMBREconsulta(r["Foliohacienda"].ToString(), r["Rfc"].ToString(), r["IMPORTEHACIENDA"].ToString());
-                DataSet ds2 = DAPagos.comprobantes_ActualizarSatestatus(sal.codigo, r["Foliohacienda"].ToString());
+                DAPagos.comprobantes_ActualizarSatestatus(sal.codigo, r["Foliohacienda"].ToString());
             }
 
             // The list is read a second time so that the returned rows show the statuses just
