@@ -29,7 +29,7 @@ namespace Evlatia.DataLibrary
             Dictionary<uint, Pagos> pagosCache = new Dictionary<uint, Pagos>();
             Ventas ventas = new Ventas();
             Pagos pagos = new Pagos();
-            string cache, serieSolicitud, referenciaCreditoAux;
+            string claveComprobante, serieSolicitud, referenciaCreditoAux;
             uint folioSolicitud, idventa, idComprobanteAux, idPagoCredito;
             decimal importeAux;
             DateTime fechaVencimientoAux;
@@ -72,9 +72,9 @@ namespace Evlatia.DataLibrary
             {
                 var connection = connectionWrapper.Connection;
 
-                foreach (PagoCredito credito2 in pagosCreditosAux)
+                foreach (PagoCredito registro in pagosCreditosAux)
                 {
-                    referenciaCreditoAux = credito2.ReferenciaCredito;
+                    referenciaCreditoAux = registro.ReferenciaCredito;
                     if (creditosCache.ContainsKey(referenciaCreditoAux))
                         solicitudCredito = creditosCache[referenciaCreditoAux];
                     else
@@ -85,18 +85,18 @@ namespace Evlatia.DataLibrary
                         creditosCache.Add(referenciaCreditoAux, solicitudCredito);
                     }
 
-                    serieSolicitud = credito2.Serie;
-                    folioSolicitud = credito2.Folio;
+                    serieSolicitud = registro.Serie;
+                    folioSolicitud = registro.Folio;
                     // The cache key joins series and folio with a separator, so series "A" with
                     // folio 12 and series "A1" with folio 2 stay two invoices.
-                    cache = serieSolicitud + "|" + folioSolicitud.ToString();
+                    claveComprobante = serieSolicitud + "|" + folioSolicitud.ToString();
 
-                    if (comprobantesCache.ContainsKey(cache))
-                        comprobante = comprobantesCache[cache];
+                    if (comprobantesCache.ContainsKey(claveComprobante))
+                        comprobante = comprobantesCache[claveComprobante];
                     else
                     {
                         comprobante = DAComprobantes.ObtenerPorFolio(TipoComprobante.Factura, serieSolicitud, folioSolicitud, connection);
-                        comprobantesCache.Add(cache, comprobante);
+                        comprobantesCache.Add(claveComprobante, comprobante);
                         // A null invoice can be added to comprobantes when the folio is not found,
                         // so the returned list may contain null entries.
                         comprobantes.Add(comprobante);
@@ -134,10 +134,10 @@ namespace Evlatia.DataLibrary
                         {
                             // Sequence records carry no installment amount to match, so only
                             // ordinary installments are paired with collection payments.
-                            if (credito2.TipoCredito != TipoPagoCredito.Secuencia)
+                            if (registro.TipoCredito != TipoPagoCredito.Secuencia)
                             {
-                                fechaVencimientoAux = credito2.FechaVencimiento.Date;
-                                importeAux = credito2.Parcialidad;
+                                fechaVencimientoAux = registro.FechaVencimiento.Date;
+                                importeAux = registro.Parcialidad;
                                 foreach (Pago pagoVenta in pagosCache[idventa])
                                 {
                                     // Only cash-type payments of the sale can back an installment.
@@ -153,38 +153,38 @@ namespace Evlatia.DataLibrary
                                     if(pagoVenta.FechaProgramada.Date == fechaVencimientoAux &&
                                         pagoVenta.Importe == importeAux)
                                     {
-                                        if (credito2.Pagos == null)
-                                            credito2.Pagos = new Pagos();
-                                        credito2.Pagos.Add(pagoVenta);
+                                        if (registro.Pagos == null)
+                                            registro.Pagos = new Pagos();
+                                        registro.Pagos.Add(pagoVenta);
                                         break;
                                     }
                                 }
                             }
                         }
-                        credito2.IdVenta = idventa;
+                        registro.IdVenta = idventa;
 
                         if (comprobante.Status == StatusComprobante.Cancelado)
-                            credito2.Status = StatusPagoCredito.Cancelado;
+                            registro.Status = StatusPagoCredito.Cancelado;
 
                         // The invoice id is copied only for cancelled or accepted invoices. For
                         // any other status IdComprobante keeps its incoming value.
                         if (comprobante.Status == StatusComprobante.Cancelado || comprobante.Status == StatusComprobante.Aceptado)
                         {
-                            credito2.IdComprobante = comprobante.Id;
+                            registro.IdComprobante = comprobante.Id;
                         }
                     }
 
                     // Verificar que no exista ya ese pago agregado
-                    credito = DAPagos.ObtenerCredito(credito2.ReferenciaCredito, credito2.Referencia, connection);
+                    credito = DAPagos.ObtenerCredito(registro.ReferenciaCredito, registro.Referencia, connection);
                     if (credito != null)
                     {
-                        credito2.Id = credito.Id;
-                        if(credito2.Pagos == null)
-                            credito2.Pagos = DAPagos.ObtenerPorPagoUltracredito(credito.Id, connection);
+                        registro.Id = credito.Id;
+                        if(registro.Pagos == null)
+                            registro.Pagos = DAPagos.ObtenerPorPagoUltracredito(credito.Id, connection);
                         else
                         {
-                            credito2.Pagos.AddRange(DAPagos.ObtenerPorPagoUltracredito(credito.Id, connection));
-                            pagosCreditosParcialidad.Add(credito2);
+                            registro.Pagos.AddRange(DAPagos.ObtenerPorPagoUltracredito(credito.Id, connection));
+                            pagosCreditosParcialidad.Add(registro);
                         }
 
                         // Credit payments already sent are never changed by a later reception.
@@ -192,11 +192,11 @@ namespace Evlatia.DataLibrary
                         {
                             // The series is compared ignoring case. A change of series or folio is
                             // handled only when the invoice exists.
-                            if (comprobante != null && (string.Compare(credito2.Serie, credito.Serie, true) != 0 || credito2.Folio != credito.Folio))
+                            if (comprobante != null && (string.Compare(registro.Serie, credito.Serie, true) != 0 || registro.Folio != credito.Folio))
                             {
                                 // Verificar si alguno de los pagos asignados esta cancelado, para asignar el comprobante nuevo y las ventas
                                 bool asignarComprobante = false;
-                                foreach (Pago pago in credito2.Pagos)
+                                foreach (Pago pago in registro.Pagos)
                                 {
                                     // If any linked payment was cancelled on request, the record
                                     // keeps the stored invoice, sale and series/folio instead of
@@ -211,24 +211,24 @@ namespace Evlatia.DataLibrary
                                 // Actualizar el comprobante y la venta
                                 if (asignarComprobante)
                                 {
-                                    credito2.Serie = credito.Serie;
-                                    credito2.Folio = credito.Folio;
-                                    credito2.IdVenta = credito.IdVenta;
-                                    credito2.IdComprobante = credito.IdComprobante;
+                                    registro.Serie = credito.Serie;
+                                    registro.Folio = credito.Folio;
+                                    registro.IdVenta = credito.IdVenta;
+                                    registro.IdComprobante = credito.IdComprobante;
                                 }
                                 else
                                 {
-                                    pagosCreditos.Add(credito2);
+                                    pagosCreditos.Add(registro);
                                     // Resetting IdCreditoCliente makes the save loop resolve, and
                                     // possibly update, the customer credit again for this
                                     // reference.
-                                    credito2.IdCreditoCliente = 0;
+                                    registro.IdCreditoCliente = 0;
                                 }
                             }
-                            else if (credito2.Parcialidad != credito.Parcialidad)
+                            else if (registro.Parcialidad != credito.Parcialidad)
                             {
-                                pagosCreditos.Add(credito2);
-                                credito2.IdCreditoCliente = 0;
+                                pagosCreditos.Add(registro);
+                                registro.IdCreditoCliente = 0;
                             }
                         }
                     }
@@ -238,19 +238,19 @@ namespace Evlatia.DataLibrary
                         // or already belongs to the same sale. Otherwise it is left unsaved and
                         // only reported back.
                         if (solicitudCredito == null || solicitudCredito.IdVenta == idventa)
-                            pagosCreditos.Add(credito2);
+                            pagosCreditos.Add(registro);
                     }
 
                     // Gives the caller the stored version, or null when the record is new, for
                     // comparison.
-                    credito2.Anterior = credito;
+                    registro.Anterior = credito;
                 }
             }
 
             if (pagosCreditos.Count > 0 || pagosCreditosParcialidad.Count > 0)
             {
                 Dictionary<string, CesionCliente> solicitudesCache = new Dictionary<string, CesionCliente>();
-                uint idicredito;
+                uint idCreditoCliente;
                 string reference;
                 bool modificarVenta;
                 
@@ -265,17 +265,17 @@ namespace Evlatia.DataLibrary
                     {
                         idventa = pagoCredito.IdVenta;
                         idComprobanteAux = pagoCredito.IdComprobante;
-                        idicredito = pagoCredito.IdCreditoCliente;
+                        idCreditoCliente = pagoCredito.IdCreditoCliente;
                         // Records that already carry a customer credit id skip this lookup and
                         // keep that id.
-                        if (idicredito < 1)
+                        if (idCreditoCliente < 1)
                         {
                             reference = pagoCredito.ReferenciaCredito;
                             // The first record of a reference decides that credit's sale and
                             // invoice. Later records with the same reference in the batch reuse it
                             // without updating it.
                             if (solicitudesCache.ContainsKey(reference))
-                                idicredito = solicitudesCache[reference].Id;
+                                idCreditoCliente = solicitudesCache[reference].Id;
                             else
                             {
                                 modificarVenta = false;
@@ -329,10 +329,10 @@ namespace Evlatia.DataLibrary
                                 }
                                 // Read after Guardar so a newly created credit gives its generated
                                 // id, assuming Guardar sets Id.
-                                idicredito = solicitudCredito.Id;
+                                idCreditoCliente = solicitudCredito.Id;
                                 solicitudesCache[reference] = solicitudCredito;
                             }
-                            pagoCredito.IdCreditoCliente = idicredito;
+                            pagoCredito.IdCreditoCliente = idCreditoCliente;
                         }
 
                         // Guardar el pago del ultracredito
@@ -406,7 +406,6 @@ namespace Evlatia.DataLibrary
                 var connection = connectionWrapper.Connection;
 
                 // Verificar que los pagos se puedan aplicar
-                uint idcomprobante;
                 Comprobante comprobante;
                 Venta venta;
                 PagoCredito pago;
@@ -415,8 +414,7 @@ namespace Evlatia.DataLibrary
                 string reference;
                 foreach (PagoCredito registro in registros)
                 {
-                    idcomprobante = registro.IdComprobante;
-                    comprobante = DAComprobantes.Obtener(idcomprobante, connection);
+                    comprobante = DAComprobantes.Obtener(registro.IdComprobante, connection);
                     if (comprobante == null)
                         throw new ZeionException(Properties.Resources.ComprobanteParcialidadCreditoNoLocalizado, registro.ReferenciaCredito);
 
@@ -483,7 +481,7 @@ namespace Evlatia.DataLibrary
             Venta venta = null;
             Comprobante comprobante = null;
             CesionCliente solicitudCredito = null;
-            uint idventa = 0, idpago = 0;
+            uint idventa = 0, idPagoCredito = 0;
             decimal importe;
 
             // Verificar que los datos sean correctos
@@ -503,12 +501,12 @@ namespace Evlatia.DataLibrary
                     if (pagoUltracredito.Status == StatusPagoCredito.Enviado)
                         throw new ZeionException(Properties.Resources.PagoCreditoEnviadoNoModificar, pagoUltracredito.Referencia, pagoUltracredito.ReferenciaCredito);
 
-                    idpago = pagoUltracredito.Id;
-                    pagoCredito.Id = idpago;
+                    idPagoCredito = pagoUltracredito.Id;
+                    pagoCredito.Id = idPagoCredito;
                     // An existing credit payment keeps its stored installment amount and ignores
                     // the one sent by the caller.
                     pagoCredito.Parcialidad = pagoUltracredito.Parcialidad;
-                    pagos = DAPagos.ObtenerPorPagoUltracredito(idpago, connection);
+                    pagos = DAPagos.ObtenerPorPagoUltracredito(idPagoCredito, connection);
                 }
                 else
                 {
@@ -573,7 +571,7 @@ namespace Evlatia.DataLibrary
                         Id = 0,
                         CobrarComision = Globales.GenerarCobrarComisionUltracredito ? Logical.Si : Logical.No,
                         CobrarRecargo = Globales.GenerarCobrarRecargoUltracredito ? Logical.Si : Logical.No,
-                        IdComprobante = (uint)(comprobante != null ? comprobante.Id : 0),
+                        IdComprobante = comprobante != null ? comprobante.Id : 0,
                         IdVenta = idventa,
                         Nombre = venta.NombreCliente,
                         Solicitud = pagoCredito.ReferenciaCredito,
