@@ -182,10 +182,10 @@ namespace Evlatia.DataLibrary
                     eComprobante.Direccion = opciones.Direccion;
                     eComprobante.IdDireccion = opciones.IdDireccion;
 
-                    uint idClientmo = DAComprobantes.ObtenerIdClientePorVenta(eComprobante.IdVenta);
+                    uint idCliente = DAComprobantes.ObtenerIdClientePorVenta(eComprobante.IdVenta);
                     // The re-save runs inside the open transaction scope, and a failed save stops
                     // emission before any stamp is requested.
-                    if (!GuardarComprobanteValidado(idClientmo, regimenfiscal, eComprobante))
+                    if (!GuardarComprobanteValidado(idCliente, regimenfiscal, eComprobante))
                         throw new ZeionException(Properties.Resources.ComprobanteNoGuardado);
                 }
 
@@ -215,12 +215,10 @@ namespace Evlatia.DataLibrary
                     {
                         // Payment receipts take the payment form from the first payment in their
                         // payment info; the SAT key must be a numeric string for Convert.ToInt32.
-                        List<ComprobantePago> ppp = ObtenerInfoPagos(eComprobante.Id);
-                        ComprobantePago comprobantepago = ppp[0];
-                        uint id = comprobantepago.IdPago;
-                        Pago pago = ObtenerPago(id);
-                        uint metodopagoid = pago.IdMetodoPago;
-                        MetodoPago metodopago = ObtenerMetodoPago(metodopagoid);
+                        List<ComprobantePago> infoPagos = ObtenerInfoPagos(eComprobante.Id);
+                        ComprobantePago comprobantepago = infoPagos[0];
+                        Pago pago = ObtenerPago(comprobantepago.IdPago);
+                        MetodoPago metodopago = ObtenerMetodoPago(pago.IdMetodoPago);
                         eComprobante.FormaPago = metodopago.Nombre;
                         eComprobante.FormaPagoEnum = Convert.ToInt32(metodopago.ClaveSAT);
                     }
@@ -342,7 +340,7 @@ namespace Evlatia.DataLibrary
             // Obtener idempledo, validar permisos
             uint IdEmpleado = Privilegios.ValidarPermiso(Privilegios.PERMISO_CAJA_APLICAR_PAGOS);
 
-            Comprobante regreso = null;
+            Comprobante original = null;
             //capturar nuevos datos del pago
             using (TransactionWrapper tw = new TransactionWrapper(Globales.ConnectionString))
             {
@@ -400,20 +398,20 @@ namespace Evlatia.DataLibrary
                     {
                         if (item.Status == StatusComprobante.Emitido && item.Origen == OrigenComprobante.Externo1)
                         {
-                            regreso = item;
+                            original = item;
                             break;
                         }
                     }
 
 
-                    if (regreso == null)
+                    if (original == null)
                         throw new ZeionException(Properties.Resources.ComprobanteNoLocalizado);
 
                     // cancelar comprobante y asociar a pagos
                     pago.Tipo = TipoPago.Parcial;
 
                     //generar nuevo comprobante anterior
-                    pago.Comprobante = GenerarComprobantePorPago(movimiento, sucursal, pago, iva, ref secuencias, regreso);
+                    pago.Comprobante = GenerarComprobantePorPago(movimiento, sucursal, pago, iva, ref secuencias, original);
 
                     // recuperar datos de la parcialidad
                     Comprobante comprobante_parcialidad = pago.Comprobante;
@@ -468,8 +466,8 @@ namespace Evlatia.DataLibrary
                         // asociar comprobante al pago para saber dónde está guardado
 
                         // asociar comprobante para diferenciar
-                        if (regreso != null)
-                            DAPagos.AsociarComprobanteParcialidad(pago.Id, id, regreso.Serie, regreso.Folio, regreso.Status, conexion, transaction);
+                        if (original != null)
+                            DAPagos.AsociarComprobanteParcialidad(pago.Id, id, original.Serie, original.Folio, original.Status, conexion, transaction);
                     }
                 }
 

@@ -51,10 +51,10 @@ namespace Evlatia.DataLibrary
                     // A non-zero result is the id of an invoice that already covers this payment.
                     // The whole operation stops at the first such payment, so nothing is saved
                     // when any payment was invoiced before.
-                    var comprobanteComision = DAPagos.VerificarComisionFactudada(pago.Id, conn);
-                    if (comprobanteComision != 0)
+                    var idComprobanteFacturado = DAPagos.VerificarComisionFactudada(pago.Id, conn);
+                    if (idComprobanteFacturado != 0)
                     {
-                        var comprobanteFacturado = DAComprobantes.Obtener(comprobanteComision, conn);
+                        var comprobanteFacturado = DAComprobantes.Obtener(idComprobanteFacturado, conn);
                         throw new ZeionException(Resources.ComisionFacturadaNoComprobante, pago.Id, comprobanteFacturado.Serie, comprobanteFacturado.Folio);
                     }
                     else
@@ -97,7 +97,7 @@ namespace Evlatia.DataLibrary
                 Enganche = 0,
                 Facturada = Logical.Si,
                 FechaVenta = fechaVenta,
-                IdCliente = 1,
+                IdCliente = PUBLICO_GENERAL,
                 IdDireccion = sucursal.IdDireccion,
                 IdPolitica = Globales.PoliticaFacturacionComisiones,
                 IdRazonSocial = 1,
