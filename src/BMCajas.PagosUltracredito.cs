@@ -26,7 +26,7 @@ namespace Evlatia.DataLibrary
             MovimientoCaja movimiento;
             Region region;
             Sucursal suc;
-            Comprobante craWithPadre = null;
+            Comprobante comprobantePadre = null;
             string serie;
             uint idCraPago;
             uint idPago;
@@ -71,12 +71,12 @@ namespace Evlatia.DataLibrary
                     // address, tax entity, series and folio are copied into the payment voucher.
                     if (craComprobante.Status == StatusComprobante.Emitido && craComprobante.Origen == OrigenComprobante.Venta)
                     {
-                        craWithPadre = craComprobante;
+                        comprobantePadre = craComprobante;
                         idCraPago = craComprobante.Id;
                         break;
                     }
                 }
-                if (craWithPadre == null) throw new ZeionException(Resources.ComprobanteVentaNoEncontradoNoAplicarPAgo);
+                if (comprobantePadre == null) throw new ZeionException(Resources.ComprobanteVentaNoEncontradoNoAplicarPAgo);
 
                 movimiento = DAMovimientos.Obtener(idMovimiento, conn);
                 suc = DASucursales.ObtenerSucursal(movimiento.IdSucursal, conn);
@@ -143,9 +143,9 @@ namespace Evlatia.DataLibrary
                                       Fecha = now,
                                       Folio = 0,
                                       Serie = serie,
-                                      IdDireccion = craWithPadre.IdDireccion,
+                                      IdDireccion = comprobantePadre.IdDireccion,
                                       IdMovimiento = idMovimiento,
-                                      IdRazonSocial = craWithPadre.IdRazonSocial,
+                                      IdRazonSocial = comprobantePadre.IdRazonSocial,
                                       IdVenta = idVenta,
                                       Importe = importeSolicitado,
                                       Impuesto = ivaPago,
@@ -167,9 +167,9 @@ namespace Evlatia.DataLibrary
                                       Fecha = now,
                                       Folio = 0,
                                       Serie = serie,
-                                      IdDireccion = craWithPadre.IdDireccion,
+                                      IdDireccion = comprobantePadre.IdDireccion,
                                       IdMovimiento = idMovimiento,
-                                      IdRazonSocial = craWithPadre.IdRazonSocial,
+                                      IdRazonSocial = comprobantePadre.IdRazonSocial,
                                       IdVenta = idVenta,
                                       Importe = importeSolicitado,
                                       Impuesto = ivaPago,
@@ -242,7 +242,7 @@ namespace Evlatia.DataLibrary
                     {
                         // Only PPD produces an outgoing voucher on this path, so only PPD payments
                         // get the parent voucher link.
-                        DAPagos.AsociarComprobanteParcialidad(idPago, idCraPago, craWithPadre.Serie, craWithPadre.Folio, craWithPadre.Status, conn, trx);
+                        DAPagos.AsociarComprobanteParcialidad(idPago, idCraPago, comprobantePadre.Serie, comprobantePadre.Folio, comprobantePadre.Status, conn, trx);
                     }
                 }
                 #endregion
@@ -360,7 +360,7 @@ namespace Evlatia.DataLibrary
             MovimientoCaja movimiento;
             Region region;
             Sucursal suc;
-            Comprobante craWithPadre = null;
+            Comprobante comprobantePadre = null;
             uint idCraPago;
             uint idVenta;
             Pagos pagos = null;
@@ -384,12 +384,12 @@ namespace Evlatia.DataLibrary
                     // the parent here.
                     if ((craComprobante.Status == StatusComprobante.Emitido || craComprobante.Status == StatusComprobante.Cancelado) && craComprobante.Origen == OrigenComprobante.Venta)
                     {
-                        craWithPadre = craComprobante;
+                        comprobantePadre = craComprobante;
                         idCraPago = craComprobante.Id;
                         break;
                     }
                 }
-                if (craWithPadre == null) throw new ZeionException(Resources.ComprobanteVentaNoEncontradoNoAplicarPAgo);
+                if (comprobantePadre == null) throw new ZeionException(Resources.ComprobanteVentaNoEncontradoNoAplicarPAgo);
                 //fin
 
                 //inicio Obtener pagos de al venta
@@ -466,7 +466,7 @@ namespace Evlatia.DataLibrary
             // Vouchers are built before the transaction opens and kept on each payment through
             // pago.Comprobante. The counter offsets each voucher date by one more second, so
             // vouchers made in one call never share a timestamp.
-            foreach (var pagoModificado in pagosModificados) GenerarComprobantePorPago(movimiento, suc, pagoModificado, ivaPercentage, ref counter, craWithPadre);
+            foreach (var pagoModificado in pagosModificados) GenerarComprobantePorPago(movimiento, suc, pagoModificado, ivaPercentage, ref counter, comprobantePadre);
 
             using (var tw = new TransactionWrapper(Globales.ConnectionString))
             {
@@ -550,7 +550,7 @@ namespace Evlatia.DataLibrary
                     // voucher's series, folio and status.
                     if (comprobante.Tipo == TipoComprobante.Egreso)
                     {
-                        DAPagos.AsociarComprobanteParcialidad(pago.Id, idCraPago, craWithPadre.Serie, craWithPadre.Folio, craWithPadre.Status, conn, trx);
+                        DAPagos.AsociarComprobanteParcialidad(pago.Id, idCraPago, comprobantePadre.Serie, comprobantePadre.Folio, comprobantePadre.Status, conn, trx);
                     }
                  }
                 
